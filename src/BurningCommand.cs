@@ -101,6 +101,8 @@ namespace GenericHid
         USB_SK52XX_BOOT,
         USB_SK52XX_SHARED_BOOT,
         USB_EXTENDED,
+        SPI,
+        UPDI_SPI,
         UNKNOWN = 255
     };
 

@@ -128,6 +128,15 @@ namespace GenericHid
         public byte CurFwRevision;
         public byte CurAppType;
 
+        /// <summary>
+        /// Values of CurAppType, as CmdGetUpgradeStatus sets them.
+        /// </summary>
+        public static class AppTypes
+        {
+            public const byte AppCode = 0;
+            public const byte BootCode = 1;
+        }
+
         public ushort Protocol;
 		
 		#endregion

@@ -71,7 +71,7 @@ namespace GenericHid
 		/// Reads length bytes from startAddr into buffer at index, one window at a time. Returns
 		/// false when a command fails.
 		/// </summary>
-		public bool Read(Int64 startAddr, Int64 length, Byte[] buffer, Int64 index)
+		public bool Read(Int64 startAddr, Int64 length, Byte[] buffer, Int64 index = 0)
 		{
 			Common.DisplayResultNextLine("Read");
 			bool isOk = true;
@@ -116,7 +116,7 @@ namespace GenericHid
 		/// Reads back partial edge pages, then enables writing, erases the page-aligned range and
 		/// writes whole pages. Returns false for a length of zero or less.
 		/// </summary>
-		public bool Write(Int64 startAddr, Int64 length, Byte[] buffer, Int64 index)
+		public bool Write(Int64 startAddr, Int64 length, Byte[] buffer, Int64 index = 0)
 		{
 			if (length <= 0) return false;
 

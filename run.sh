@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Starts the program here under Mono: a window with no arguments (under Xvfb when there is no
+# display), a batch run with arguments. The exit code is the program's.
+set -euo pipefail
+root="$(cd "$(dirname "$0")" && pwd)"
+exe="$root/src/bin/Debug/net48/GenericHid.exe"
+dotnet build "$root/src/GenericHid.csproj" -nologo -v q >/dev/null
+if [ $# -eq 0 ] && [ -z "${DISPLAY:-}" ]; then
+    exec xvfb-run -a mono "$exe"
+fi
+exec mono "$exe" "$@"
