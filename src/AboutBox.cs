@@ -31,7 +31,7 @@ namespace GenericHid
             Label lblVersion = new Label();
             lblVersion.Location = new Point(12, 40);
             lblVersion.Size = new Size(276, 20);
-            lblVersion.Text = "Version " + Application.ProductVersion;
+            lblVersion.Text = Application.ProductVersion;
 
             Button btnOK = new Button();
             btnOK.Location = new Point(213, 75);
