@@ -1,0 +1,364 @@
+/* Stand-in for the Windows HID stack under Mono on Linux: hid.dll (HidD_*, HidP_GetCaps),
+ * setupapi.dll (SetupDi* listing of HID device paths), kernel32.dll CreateFile and user32.dll
+ * PeekMessage, as the program's Hid, DeviceManagement, FileIO and Common classes call them.
+ * Behind it sits a table of simulated devices; today one SK5211 keyboard-controller chip
+ * (protocol USB_SK52XX_SHARED_BOOT), whose flash is a file. Not product code: GenericHid.exe.config
+ * maps those DLLs to this library (see build.sh).
+ *   HIDSTUB_FLASH    flash file of the chip (default $TMPDIR/hidstub-sk5211.bin), made when absent
+ *   HIDSTUB_NO_CHIP  set to anything but "" or "0": the chip is not attached */
+#define _GNU_SOURCE
+#include <fcntl.h>
+#include <pthread.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/mman.h>
+#include <sys/stat.h>
+#include <termios.h>
+#include <time.h>
+#include <unistd.h>
+
+/* A simulated device. Report buffers start with the report ID byte, as on Windows. */
+typedef struct Dev Dev;
+struct Dev {
+    const char *path;
+    unsigned short vid, pid, version, usage_page, usage, in_len, out_len, feature_len;
+    int (*present)(void);
+    int (*set_feature)(Dev *d, const unsigned char *r, int n, int master); /* master: input reports go there, or -1 */
+    int (*get_feature)(Dev *d, unsigned char *r, int n);
+    void (*output)(Dev *d, const unsigned char *r, int n); /* an output report (NULL: none) */
+    long pending; /* output-report bytes the device still waits for; the next command waits for them */
+};
+
+/* ---- Mono: a handle that Mono's own FileStream accepts (File.Open through the embedding API) */
+typedef void *P;
+extern P mono_get_corlib(void), mono_method_desc_new(const char *, int), mono_domain_get(void),
+    mono_method_desc_search_in_image(P, P), mono_string_new(P, const char *),
+    mono_runtime_invoke(P, P, void **, P *), mono_object_unbox(P);
+extern unsigned mono_gchandle_new(P, int);
+extern void mono_gchandle_free(unsigned);
+
+static P method(const char *desc) { return mono_method_desc_search_in_image(mono_method_desc_new(desc, 1), mono_get_corlib()); }
+
+static intptr_t mono_open(const char *path)
+{
+    static P open, get_sh, get_h, suppress, invalidate;
+    if (!open) {
+        open = method("System.IO.File:Open(string,System.IO.FileMode,System.IO.FileAccess,System.IO.FileShare)");
+        get_sh = method("System.IO.FileStream:get_SafeFileHandle()");
+        get_h = method("System.Runtime.InteropServices.SafeHandle:DangerousGetHandle()");
+        suppress = method("System.GC:SuppressFinalize(object)");
+        invalidate = method("System.Runtime.InteropServices.SafeHandle:SetHandleAsInvalid()");
+    }
+    int mode = 3, access = 3, share = 3; /* Open, ReadWrite, ReadWrite */
+    P exc = NULL, args[] = { mono_string_new(mono_domain_get(), path), &mode, &access, &share };
+    P fs = mono_runtime_invoke(open, NULL, args, &exc);
+    if (exc || !fs) return -1;
+    unsigned pin = mono_gchandle_new(fs, 1);
+    P sh = mono_runtime_invoke(get_sh, fs, NULL, NULL);
+    intptr_t h = *(intptr_t *)mono_object_unbox(mono_runtime_invoke(get_h, sh, NULL, NULL));
+    /* The program's SafeFileHandle owns the handle now: this FileStream must never close it. */
+    P fs_arg[] = { fs };
+    mono_runtime_invoke(suppress, NULL, fs_arg, NULL);
+    mono_runtime_invoke(invalidate, sh, NULL, NULL);
+    mono_gchandle_free(pin);
+    return h;
+}
+
+/* ---- The SK5211 chip. Flash addresses here are bytes; the commands carry word addresses. */
+enum { FLASH = 0x4000, PAGE = 64, HDR = 80, HDR_LEN = 36, BOOT_END = 0x0FFF, APP = 0x1000, APP_END = 0x37FF,
+       SET = 0x3800, SET_END = 0x3BFF, MFR = 0x3C00, MFR_END = 0x3C7F, SIG = 0x3F80, PART = 0x5211 };
+static unsigned char *fl, reply[64];
+static char fl_path[4096];
+static ino_t fl_ino;
+static int boot_mode, unlocked;
+static long wr, last_s, last_e;
+
+static void put16(unsigned char *p, unsigned v) { p[0] = v & 0xFF; p[1] = v >> 8 & 0xFF; }
+
+static unsigned sum16(long s, long e)
+{
+    unsigned v = 0;
+    for (long a = s; a <= e; a++) v += fl[a];
+    return v & 0xFFFF;
+}
+
+/* A valid layout: the header at byte 80 (fields are little-endian word addresses, then the page
+ * size in words and the part, BCD version and revision at 28..32; its last two bytes are the
+ * 16-bit sum of the bytes before them), an app image with the same info at 28..32, a signature. */
+static void format_flash(void)
+{
+    static const unsigned short words[] = { 0, (HDR + HDR_LEN - 1) / 2, 0, BOOT_END / 2, SET / 2, SET_END / 2,
+        APP / 2, APP_END / 2, MFR / 2, MFR_END / 2, 0, 0, SIG / 2, PAGE / 2 };
+    memset(fl, 0xFF, FLASH);
+    memset(fl + HDR, 0, HDR_LEN);
+    for (int i = 0; i < 14; i++) put16(fl + HDR + 2 * i, words[i]);
+    for (int i = 0; i < 2; i++) {
+        unsigned char *info = fl + (i ? APP : HDR) + 28;
+        put16(info, PART), put16(info + 2, 0x0100), info[4] = 1; /* version 1.00, revision 1 */
+    }
+    put16(fl + HDR + HDR_LEN - 2, sum16(HDR, HDR + HDR_LEN - 3));
+    put16(fl + SIG, 0x5A);
+}
+
+/* Maps the flash file named now, so each new path (or a replaced file) is picked up. */
+static unsigned char *flash(void)
+{
+    char def[4096];
+    const char *p = getenv("HIDSTUB_FLASH"), *t = getenv("TMPDIR");
+    if (!p || !*p) snprintf(def, sizeof def, "%s/hidstub-sk5211.bin", t && *t ? t : "/tmp"), p = def;
+    struct stat st;
+    if (fl && !strcmp(p, fl_path) && !stat(p, &st) && st.st_ino == fl_ino) return fl;
+    if (fl) munmap(fl, FLASH), fl = NULL;
+    int f = open(p, O_RDWR | O_CREAT, 0644);
+    if (f < 0 || fstat(f, &st) || (st.st_size != FLASH && ftruncate(f, FLASH))) {
+        if (f >= 0) close(f);
+        return NULL;
+    }
+    P m = mmap(NULL, FLASH, PROT_READ | PROT_WRITE, MAP_SHARED, f, 0);
+    close(f);
+    if (m == MAP_FAILED) return NULL;
+    fl = m;
+    snprintf(fl_path, sizeof fl_path, "%s", p);
+    fl_ino = st.st_ino;
+    if (st.st_size != FLASH) format_flash();
+    return fl;
+}
+
+static int chip_present(void)
+{
+    const char *s = getenv("HIDSTUB_NO_CHIP");
+    return !s || !*s || !strcmp(s, "0");
+}
+
+static int writen(int fd, const unsigned char *b, int n)
+{
+    for (int k; n > 0; b += k, n -= k)
+        if ((k = write(fd, b, n)) <= 0) return -1;
+    return 0;
+}
+
+/* Command in r[1..]: opcode, start word (16 bits), end word (32 bits). The reply's byte 0 is the
+ * status: 0 ok, 1 invalid address, 2 wrong password, 3 invalid parameter, 5 read error, 6 unknown. */
+static int chip_set_feature(Dev *d, const unsigned char *r, int n, int master)
+{
+    const unsigned char *c = r + 1;
+    long s = (c[1] | c[2] << 8) * 2L, e = (c[3] | c[4] << 8 | c[5] << 16 | (long)c[6] << 24) * 2L + 1;
+    int in_range = s <= e && e < FLASH, writable = in_range && s > BOOT_END; /* boot area is locked */
+    memset(reply, 0, sizeof reply);
+    if (!flash()) { reply[0] = 5; return 1; }
+    switch (c[0]) {
+    case 0x80: /* reset: 0 power-on (app code, if signed), 1 or 2 boot code */
+        boot_mode = c[1] != 0 || fl[SIG] != 0x5A;
+        unlocked = 0;
+        break;
+    case 0x81: /* device info: part, BCD version, revision of the running code; mode bit 0 = boot */
+        put16(reply + 1, PART);
+        memcpy(reply + 3, fl + (boot_mode ? HDR : APP) + 30, 3);
+        reply[6] = boot_mode;
+        break;
+    case 0x82: /* status: no operation running, last operation's word range */
+        reply[2] = 0x52;
+        put16(reply + 3, last_s / 2);
+        put16(reply + 5, last_e / 2);
+        put16(reply + 7, last_e / 2 >> 16);
+        break;
+    case 0x83: /* password */
+        unlocked = c[1] == 0x0D && c[2] == 0xC3;
+        reply[0] = unlocked ? 0 : 2;
+        break;
+    case 0x84: /* erase */
+    case 0x85: /* write address; the page data follows in output reports */
+        reply[0] = !unlocked ? 2 : !writable ? 1 : 0;
+        if (reply[0]) break;
+        last_s = s, last_e = e;
+        if (c[0] == 0x84) memset(fl + s, 0xFF, e - s + 1);
+        else wr = s, d->pending = e - s + 1;
+        break;
+    case 0x86: /* read address; the data goes back in input reports */
+        if (!in_range || master < 0) { reply[0] = master < 0 ? 5 : 1; break; }
+        last_s = s, last_e = e;
+        for (long a = s; a <= e; a += d->in_len - 1) {
+            unsigned char in[256] = { 0 };
+            long k = e - a + 1 < d->in_len - 1 ? e - a + 1 : d->in_len - 1;
+            memcpy(in + 1, fl + a, k);
+            if (writen(master, in, d->in_len)) { reply[0] = 5; break; }
+        }
+        break;
+    case 0x88: { /* checksum of an area: 0 header, 1 boot, 2 setting, 3 app, 4 mfr */
+        static const long area[5][2] = { { HDR, HDR + HDR_LEN - 3 }, { 0, BOOT_END }, { SET, SET_END },
+                                         { APP, APP_END }, { MFR, MFR_END } };
+        if (c[1] > 4) { reply[0] = 3; break; }
+        unsigned v = sum16(area[c[1]][0], area[c[1]][1]);
+        if (c[1] == 3) /* the chip keeps the app checksum at the app's end - 2, outside the sum */
+            put16(fl + APP_END - 2, v = (v - fl[APP_END - 2] - fl[APP_END - 1]) & 0xFFFF);
+        reply[1] = 1; /* verified */
+        put16(reply + 2, v);
+        break;
+    }
+    default:
+        reply[0] = 6;
+    }
+    return 1;
+}
+
+static int chip_get_feature(Dev *d, unsigned char *r, int n)
+{
+    memcpy(r + 1, reply, n - 1 < (int)sizeof reply ? n - 1 : (int)sizeof reply);
+    return 1;
+}
+
+static void chip_output(Dev *d, const unsigned char *r, int n)
+{
+    long k = d->pending < n - 1 ? d->pending : n - 1;
+    if (!fl || k <= 0) return;
+    memcpy(fl + wr, r + 1, k);
+    wr += k, d->pending -= k;
+}
+
+/* ---- The device table. Input reports are shorter than output reports: Mono's FileStream, whose
+ * buffer is the input report length, holds back a write of exactly its buffer size. */
+static Dev devs[] = {
+    { "\\\\?\\hid#vid_3166&pid_5211#sk5211", 0x3166, 0x5211, 0x0100, 0xFF00, 1, 33, 65, 64,
+      chip_present, chip_set_feature, chip_get_feature, chip_output, 0 },
+};
+#define NDEVS (int)(sizeof devs / sizeof devs[0])
+
+/* ---- Handles: each CreateFile gives a Mono handle; read/write opens get a pty whose master side
+ * is the device's end: a thread feeds it the output reports, commands write input reports to it. */
+static pthread_mutex_t mu = PTHREAD_MUTEX_INITIALIZER;
+static pthread_cond_t cv = PTHREAD_COND_INITIALIZER;
+static struct { intptr_t h; Dev *d; int master; } hs[64];
+static int next_slot;
+
+static Dev *dev_of(intptr_t h, int *master)
+{
+    for (int i = 0; i < 64; i++)
+        if (hs[i].d && hs[i].h == h) {
+            if (master) *master = hs[i].master;
+            return hs[i].d->present() ? hs[i].d : NULL;
+        }
+    return NULL;
+}
+
+struct reader { Dev *d; int master; };
+
+static void *read_outputs(void *arg)
+{
+    struct reader a = *(struct reader *)arg;
+    unsigned char r[256];
+    free(arg);
+    for (;;) {
+        int got = 0, k;
+        while (got < a.d->out_len && (k = read(a.master, r + got, a.d->out_len - got)) > 0) got += k;
+        if (got < a.d->out_len) break; /* the program closed its end */
+        pthread_mutex_lock(&mu);
+        a.d->output(a.d, r, got);
+        pthread_cond_broadcast(&cv);
+        pthread_mutex_unlock(&mu);
+    }
+    close(a.master);
+    return NULL;
+}
+
+intptr_t CreateFile(const char *path, unsigned access, int share, P security, int disposition, int flags, int tmpl)
+{
+    Dev *d = NULL;
+    for (int i = 0; i < NDEVS; i++)
+        if (!strcmp(path, devs[i].path) && devs[i].present()) d = &devs[i];
+    if (!d) return -1;
+    int master = -1;
+    intptr_t h;
+    if (!access || !d->output) {
+        h = mono_open("/dev/null");
+    } else {
+        struct termios t;
+        if ((master = posix_openpt(O_RDWR | O_NOCTTY)) < 0) return -1;
+        grantpt(master), unlockpt(master), tcgetattr(master, &t), cfmakeraw(&t), tcsetattr(master, TCSANOW, &t);
+        if ((h = mono_open(ptsname(master))) == -1) { close(master); return -1; }
+        struct reader *a = malloc(sizeof *a);
+        pthread_t th;
+        *a = (struct reader){ d, master };
+        pthread_create(&th, NULL, read_outputs, a);
+        pthread_detach(th);
+    }
+    if (h == -1) return -1;
+    pthread_mutex_lock(&mu);
+    int i = 0;
+    while (i < 64 && !(hs[i].d && hs[i].h == h)) i++;
+    if (i == 64) i = next_slot++ % 64;
+    hs[i].h = h, hs[i].d = d, hs[i].master = master;
+    pthread_mutex_unlock(&mu);
+    return h;
+}
+
+/* ---- setupapi: one interface per attached device; the detail is cbSize, then the path. */
+typedef struct { int cb; unsigned char guid[16]; int flags; Dev *dev; } IfData;
+
+P SetupDiGetClassDevs(P guid, P enumerator, P parent, int flags) { return (P)1; }
+int SetupDiDestroyDeviceInfoList(P set) { return 1; }
+
+int SetupDiEnumDeviceInterfaces(P set, P info, P guid, int index, IfData *data)
+{
+    for (int i = 0; i < NDEVS; i++)
+        if (devs[i].present() && index-- == 0) { data->dev = &devs[i]; return 1; }
+    return 0;
+}
+
+int SetupDiGetDeviceInterfaceDetail(P set, IfData *data, unsigned char *detail, int size, int *required, P info)
+{
+    int need = 4 + strlen(data->dev->path) + 1;
+    if (required) *required = need;
+    if (!detail || size < need) return 0;
+    strcpy((char *)detail + 4, data->dev->path);
+    return 1;
+}
+
+/* ---- hid.dll */
+typedef struct { int size; unsigned short vid, pid, version; } Attributes;
+
+void HidD_GetHidGuid(unsigned char *guid)
+{
+    static const unsigned char hid[16] = { 0xB2, 0x55, 0x1E, 0x4D, 0x6F, 0xF1, 0xCF, 0x11,
+                                           0x88, 0xCB, 0x00, 0x11, 0x11, 0x00, 0x00, 0x30 };
+    memcpy(guid, hid, 16);
+}
+
+int HidD_GetAttributes(intptr_t h, Attributes *a)
+{
+    Dev *d = dev_of(h, NULL);
+    if (d) a->vid = d->vid, a->pid = d->pid, a->version = d->version;
+    return d != NULL;
+}
+
+int HidD_GetPreparsedData(intptr_t h, Dev **data) { return (*data = dev_of(h, NULL)) != NULL; }
+int HidD_FreePreparsedData(P data) { return 1; }
+int HidD_FlushQueue(intptr_t h) { return dev_of(h, NULL) != NULL; }
+
+int HidP_GetCaps(Dev *d, unsigned short *caps)
+{
+    memset(caps, 0, 64);
+    caps[0] = d->usage, caps[1] = d->usage_page, caps[2] = d->in_len, caps[3] = d->out_len, caps[4] = d->feature_len;
+    return 0x110000; /* HIDP_STATUS_SUCCESS */
+}
+
+static int feature(intptr_t h, unsigned char *r, int n, int set)
+{
+    int master = -1, ok = 0;
+    struct timespec until;
+    clock_gettime(CLOCK_REALTIME, &until);
+    until.tv_sec += 2;
+    pthread_mutex_lock(&mu);
+    Dev *d = dev_of(h, &master);
+    while (set && d && d->pending > 0 && !pthread_cond_timedwait(&cv, &mu, &until)) {}
+    if (d && n >= 2) ok = set ? d->set_feature(d, r, n, master) : d->get_feature(d, r, n);
+    pthread_mutex_unlock(&mu);
+    return ok;
+}
+
+int HidD_SetFeature(intptr_t h, unsigned char *r, int n) { return feature(h, r, n, 1); }
+int HidD_GetFeature(intptr_t h, unsigned char *r, int n) { return feature(h, r, n, 0); }
+
+/* ---- user32: no window messages are queued here. */
+int PeekMessage(P msg, P wnd, unsigned first, unsigned last, unsigned remove) { return 0; }
