@@ -7,6 +7,7 @@
  *   HIDSTUB_FLASH    flash file of the chip (default $TMPDIR/hidstub-sk5211.bin), made when absent
  *   HIDSTUB_NO_CHIP  set to anything but "" or "0": the chip is not attached */
 #define _GNU_SOURCE
+#include <errno.h>
 #include <fcntl.h>
 #include <pthread.h>
 #include <stdint.h>
@@ -135,7 +136,10 @@ static int chip_present(void)
 static int writen(int fd, const unsigned char *b, int n)
 {
     for (int k; n > 0; b += k, n -= k)
-        if ((k = write(fd, b, n)) <= 0) return -1;
+        if ((k = write(fd, b, n)) < 0) {
+            if (errno != EINTR) return -1;
+            k = 0;
+        }
     return 0;
 }
 
@@ -250,9 +254,10 @@ static void *read_outputs(void *arg)
     unsigned char r[256];
     free(arg);
     for (;;) {
-        int got = 0, k;
-        while (got < a.d->out_len && (k = read(a.master, r + got, a.d->out_len - got)) > 0) got += k;
-        if (got < a.d->out_len) break; /* the program closed its end */
+        int got = 0, k = 1;
+        while (got < a.d->out_len && (k > 0 || (k < 0 && errno == EINTR)))
+            if ((k = read(a.master, r + got, a.d->out_len - got)) > 0) got += k;
+        if (got < a.d->out_len) break; /* the program closed its end (EIO) */
         pthread_mutex_lock(&mu);
         a.d->output(a.d, r, got);
         pthread_cond_broadcast(&cv);
