@@ -1,0 +1,153 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace GenericHid.Tests
+{
+    /// <summary>
+    /// Serial Updater jobs as the window runs them (open the port, find the device, act, close),
+    /// against the SK6100 adapter stand-in (stubs/sk6100.c) on a pty, started afresh with a new
+    /// flash for each test. Its SMBus chip 0x5295 sits at 0x2C, its HID-over-I2C chip 0x5294 at 0x2A.
+    /// </summary>
+    public class SerialTests : IDisposable
+    {
+        private const byte SmbusChip = 0x2C, HidChip = 0x2A;
+        private const string Password = "pw";
+        private readonly string previousFolder = Directory.GetCurrentDirectory();
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "GenericHidTests", Guid.NewGuid().ToString("N"));
+        private readonly string port;
+        private readonly Process adapter;
+
+        public SerialTests()
+        {
+            Directory.CreateDirectory(folder);
+            Directory.SetCurrentDirectory(folder);
+            port = Path.Combine(folder, "ttySK6100");
+            var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sk6100"), port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["SK6100_FLASH_DIR"] = folder;
+            adapter = Process.Start(start);
+            adapter.StandardOutput.ReadLine(); // the pty path, printed once the link is there
+        }
+
+        public void Dispose()
+        {
+            adapter.Kill();
+            adapter.WaitForExit();
+            adapter.Dispose();
+            Directory.SetCurrentDirectory(previousFolder);
+            Directory.Delete(folder, true);
+        }
+
+        private static byte[] Bytes(int size, int seed)
+        {
+            var data = new byte[size];
+            new Random(seed).NextBytes(data);
+            return data;
+        }
+
+        /// <summary>Writes the files (code and upgrade encrypted) and loads them as Load Files does.</summary>
+        private SerialUpdater Loaded(byte address, SkCommunicationProtocol protocol, byte[] code, byte[] upgrade, byte[] mfr, byte[] matrix)
+        {
+            var updater = new SerialUpdater();
+            updater.SetSettings(port, address, protocol);
+            if (code != null) File.WriteAllBytes("code.bin", EncDec.Encrypt(code, Password));
+            if (upgrade != null) File.WriteAllBytes("upgrade.bin", EncDec.Encrypt(upgrade, Password));
+            if (mfr != null) File.WriteAllBytes("mfr.bin", mfr);
+            if (matrix != null) File.WriteAllBytes("matrix.bin", matrix);
+            updater.SetFiles(code == null ? "" : "code.bin", upgrade == null ? "" : "upgrade.bin", Password,
+                mfr == null ? "" : "mfr.bin", matrix == null ? "" : "matrix.bin");
+            Assert.True(updater.Load());
+            return updater;
+        }
+
+        /// <summary>Opens the port, finds the device, runs the job and closes the port.</summary>
+        private static bool OnDevice(SerialUpdater updater, Func<bool> job)
+        {
+            updater.Commander.OpenComPort(updater.ComPortName);
+            try
+            {
+                return updater.FindDevice() && job();
+            }
+            finally
+            {
+                updater.Commander.CloseComPort();
+            }
+        }
+
+        private static string Report()
+        {
+            return File.ReadAllText(Common.ReportFileName);
+        }
+
+        private void ProgramVerifyAndSave(byte address, SkCommunicationProtocol protocol, int codeSize, int upgradeSize, int mfrSize, int matrixSize)
+        {
+            byte[] code = Bytes(codeSize, 1), upgrade = Bytes(upgradeSize, 2), mfr = Bytes(mfrSize, 3), matrix = Bytes(matrixSize, 4);
+            SerialUpdater updater = Loaded(address, protocol, code, upgrade, mfr, matrix);
+
+            Assert.True(OnDevice(updater, () => updater.Program(false)), Report());
+            Assert.Equal(1, SerialUpdater.ProgramCounter);
+            Assert.True(OnDevice(updater, () => updater.Verify(true, false)), Report());
+
+            Assert.True(OnDevice(updater, () => updater.Read(true, true) && updater.Save("s_Code.bin", "s_Upgrade.bin", Password, "s_MfrData.bin", "s_MatrixData.bin")), Report());
+            Assert.Equal(code, EncDec.Decrypt(File.ReadAllBytes("s_Code.bin"), Password));
+            Assert.Equal(upgrade, EncDec.Decrypt(File.ReadAllBytes("s_Upgrade.bin"), Password));
+            Assert.Equal(mfr, File.ReadAllBytes("s_MfrData.bin"));
+            Assert.Equal(matrix, File.ReadAllBytes("s_MatrixData.bin"));
+        }
+
+        [Fact]
+        public void SmbusChipIsProgrammedVerifiedAndSaved()
+        {
+            ProgramVerifyAndSave(SmbusChip, SkCommunicationProtocol.SMBUS_BOOT, 0x2000, 0x1000, 0x20, 0xA00);
+        }
+
+        [Fact]
+        public void HidOverI2cChipIsProgrammedVerifiedAndSaved()
+        {
+            ProgramVerifyAndSave(HidChip, SkCommunicationProtocol.HID_OVER_I2C_BOOT, 0x1000, 0x800, 0x40, 0x400);
+        }
+
+        [Fact]
+        public void ACodeFileOfTheWrongSizeIsRefusedAndTheChipGoesBackToItsApplication()
+        {
+            SerialUpdater updater = Loaded(HidChip, SkCommunicationProtocol.HID_OVER_I2C_BOOT, Bytes(0x1001, 1), null, null, null);
+
+            Assert.False(OnDevice(updater, () => updater.Program(false)));
+
+            string report = Report();
+            Assert.Contains("Code File: Size is not matched. LoadedBufferSize = 4097 vs Target Size = 4096", report);
+            Assert.DoesNotContain("programmed", report);
+            Assert.EndsWith("AppType = AppCode", report);
+        }
+
+        [Fact]
+        public void VerifyReportsTheFirstByteThatDiffersFromTheChip()
+        {
+            byte[] matrix = Bytes(0xA00, 4);
+            SerialUpdater updater = Loaded(SmbusChip, SkCommunicationProtocol.SMBUS_BOOT, null, null, null, matrix);
+            Assert.True(OnDevice(updater, () => updater.Program(false)), Report());
+
+            matrix[0x123] ^= 0x40;
+            File.WriteAllBytes("matrix.bin", matrix);
+            Assert.True(updater.Load());
+
+            Assert.False(OnDevice(updater, () => updater.Verify(true, false)));
+            Assert.Contains("Matrix Data File: not matched at address 0x123", Report());
+        }
+
+        [Fact]
+        public void AnAdapterThatDoesNotAnswerLeavesTheDeviceNotFound()
+        {
+            Process.Start("kill", "-STOP " + adapter.Id).WaitForExit();
+            SerialUpdater updater = Loaded(SmbusChip, SkCommunicationProtocol.SMBUS_BOOT, null, null, Bytes(0x20, 3), null);
+
+            Assert.False(OnDevice(updater, () => updater.Program(false)));
+            Assert.EndsWith("Device is not found.", Report());
+        }
+    }
+}
