@@ -418,7 +418,7 @@ namespace GenericHid
                 {
                     if (LoadedMatrixDataSize != Commander.MyCodeInfo.SettingArea.Size)
                     {
-                        Common.DisplayResultNextLine("Matrix Data File: Size is not matched. LoadedBufferSize = " + LoadedMatrixDataSize.ToString() + " vs Target Size = " + Commander.MyCodeInfo.FlashPageSize.ToString());
+                        Common.DisplayResultNextLine("Matrix Data File: Size is not matched. LoadedBufferSize = " + LoadedMatrixDataSize.ToString() + " vs Target Size = " + Commander.MyCodeInfo.SettingArea.Size.ToString());
                         Commander.ResetToAppCode(false);
                         return false;
                     }
@@ -428,7 +428,7 @@ namespace GenericHid
                         {
                             if (LoadedMfrDataSize != Commander.MyCodeInfo.MfrArea.Size)
                             {
-                                Common.DisplayResultNextLine("Mfr Data File: Size is not matched. LoadedBufferSize = " + LoadedMfrDataSize.ToString() + " vs Target Size = " + Commander.MyCodeInfo.FlashPageSize.ToString());
+                                Common.DisplayResultNextLine("Mfr Data File: Size is not matched. LoadedBufferSize = " + LoadedMfrDataSize.ToString() + " vs Target Size = " + Commander.MyCodeInfo.MfrArea.Size.ToString());
                                 Commander.ResetToAppCode(false);
                                 return false;
                             }
@@ -479,7 +479,7 @@ namespace GenericHid
                 {
                     if (LoadedMfrDataSize != Commander.MyCodeInfo.MfrArea.Size)
                     {
-                        Common.DisplayResultNextLine("Mfr Data File: Size is not matched. LoadedBufferSize = " + LoadedMfrDataSize.ToString() + " vs Target Size = " + Commander.MyCodeInfo.FlashPageSize.ToString());
+                        Common.DisplayResultNextLine("Mfr Data File: Size is not matched. LoadedBufferSize = " + LoadedMfrDataSize.ToString() + " vs Target Size = " + Commander.MyCodeInfo.MfrArea.Size.ToString());
                         Commander.ResetToAppCode(false);
                         return false;
                     }

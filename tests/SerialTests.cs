@@ -126,6 +126,15 @@ namespace GenericHid.Tests
         }
 
         [Fact]
+        public void AMatrixFileOfTheWrongSizeIsRefusedWithTheSettingAreaSize()
+        {
+            SerialUpdater updater = Loaded(SmbusChip, SkCommunicationProtocol.SMBUS_BOOT, null, null, null, Bytes(0x9FF, 1));
+
+            Assert.False(OnDevice(updater, () => updater.Program(false)));
+            Assert.Contains("Matrix Data File: Size is not matched. LoadedBufferSize = 2559 vs Target Size = 2560", Report());
+        }
+
+        [Fact]
         public void VerifyReportsTheFirstByteThatDiffersFromTheChip()
         {
             byte[] matrix = Bytes(0xA00, 4);
