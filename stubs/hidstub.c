@@ -1,11 +1,14 @@
 /* Stand-in for the Windows HID stack under Mono on Linux: hid.dll (HidD_*, HidP_GetCaps),
  * setupapi.dll (SetupDi* listing of HID device paths), kernel32.dll CreateFile and user32.dll
  * PeekMessage, as the program's Hid, DeviceManagement, FileIO and Common classes call them.
- * Behind it sits a table of simulated devices; today one SK5211 keyboard-controller chip
- * (protocol USB_SK52XX_SHARED_BOOT), whose flash is a file. Not product code: GenericHid.exe.config
- * maps those DLLs to this library (see build.sh).
- *   HIDSTUB_FLASH    flash file of the chip (default $TMPDIR/hidstub-sk5211.bin), made when absent
- *   HIDSTUB_NO_CHIP  set to anything but "" or "0": the chip is not attached */
+ * Behind it sits a table of simulated devices, each with its flash in a file: an SK5211
+ * keyboard-controller chip on USB (protocol USB_SK52XX_SHARED_BOOT), and an SK5210 adapter that
+ * relays PS/2 commands in feature reports to one PS/2 keyboard chip (device id 0x0E01). Not
+ * product code: GenericHid.exe.config maps those DLLs to this library (see build.sh).
+ *   HIDSTUB_FLASH      flash file of the USB chip (default $TMPDIR/hidstub-sk5211.bin), made when absent
+ *   HIDSTUB_NO_CHIP    set to anything but "" or "0": the USB chip is not attached
+ *   HIDSTUB_PS2_FLASH  flash file of the PS/2 chip (default $TMPDIR/hidstub-ps2kbd.bin), made when absent
+ *   HIDSTUB_NO_PS2     set to anything but "" or "0": the PS/2 adapter is not attached */
 #define _GNU_SOURCE
 #include <errno.h>
 #include <fcntl.h>
@@ -71,8 +74,6 @@ static intptr_t mono_open(const char *path)
 enum { FLASH = 0x4000, PAGE = 64, HDR = 80, HDR_LEN = 36, BOOT_END = 0x0FFF, APP = 0x1000, APP_END = 0x37FF,
        SET = 0x3800, SET_END = 0x3BFF, MFR = 0x3C00, MFR_END = 0x3C7F, SIG = 0x3F80, PART = 0x5211 };
 static unsigned char *fl, reply[64];
-static char fl_path[4096];
-static ino_t fl_ino;
 static int boot_mode, unlocked;
 static long wr, last_s, last_e;
 
@@ -103,35 +104,48 @@ static void format_flash(void)
     put16(fl + SIG, 0x5A);
 }
 
-/* Maps the flash file named now, so each new path (or a replaced file) is picked up. */
-static unsigned char *flash(void)
+/* A flash file, mapped anew whenever its path (env, else $TMPDIR/name) or the file changes.
+ * map_flash gives -1 on failure, 0 for the same mapping, 1 for a new one, 2 for a new file. */
+typedef struct { const char *env, *name; long size; unsigned char *p; char path[4096]; ino_t ino; } Flash;
+
+static int map_flash(Flash *f)
 {
     char def[4096];
-    const char *p = getenv("HIDSTUB_FLASH"), *t = getenv("TMPDIR");
-    if (!p || !*p) snprintf(def, sizeof def, "%s/hidstub-sk5211.bin", t && *t ? t : "/tmp"), p = def;
+    const char *p = getenv(f->env), *t = getenv("TMPDIR");
+    if (!p || !*p) snprintf(def, sizeof def, "%s/%s", t && *t ? t : "/tmp", f->name), p = def;
     struct stat st;
-    if (fl && !strcmp(p, fl_path) && !stat(p, &st) && st.st_ino == fl_ino) return fl;
-    if (fl) munmap(fl, FLASH), fl = NULL;
-    int f = open(p, O_RDWR | O_CREAT, 0644);
-    if (f < 0 || fstat(f, &st) || (st.st_size != FLASH && ftruncate(f, FLASH))) {
-        if (f >= 0) close(f);
-        return NULL;
+    if (f->p && !strcmp(p, f->path) && !stat(p, &st) && st.st_ino == f->ino) return 0;
+    if (f->p) munmap(f->p, f->size), f->p = NULL;
+    int fd = open(p, O_RDWR | O_CREAT, 0644);
+    if (fd < 0 || fstat(fd, &st) || (st.st_size != f->size && ftruncate(fd, f->size))) {
+        if (fd >= 0) close(fd);
+        return -1;
     }
-    P m = mmap(NULL, FLASH, PROT_READ | PROT_WRITE, MAP_SHARED, f, 0);
-    close(f);
-    if (m == MAP_FAILED) return NULL;
-    fl = m;
-    snprintf(fl_path, sizeof fl_path, "%s", p);
-    fl_ino = st.st_ino;
-    if (st.st_size != FLASH) format_flash();
+    P m = mmap(NULL, f->size, PROT_READ | PROT_WRITE, MAP_SHARED, fd, 0);
+    close(fd);
+    if (m == MAP_FAILED) return -1;
+    f->p = m;
+    snprintf(f->path, sizeof f->path, "%s", p);
+    f->ino = st.st_ino;
+    return st.st_size != f->size ? 2 : 1;
+}
+
+static Flash usb_flash = { "HIDSTUB_FLASH", "hidstub-sk5211.bin", FLASH };
+
+static unsigned char *flash(void)
+{
+    int k = map_flash(&usb_flash);
+    if ((fl = usb_flash.p) && k == 2) format_flash();
     return fl;
 }
 
-static int chip_present(void)
+static int attached(const char *var)
 {
-    const char *s = getenv("HIDSTUB_NO_CHIP");
+    const char *s = getenv(var);
     return !s || !*s || !strcmp(s, "0");
 }
+
+static int chip_present(void) { return attached("HIDSTUB_NO_CHIP"); }
 
 static int writen(int fd, const unsigned char *b, int n)
 {
@@ -221,11 +235,95 @@ static void chip_output(Dev *d, const unsigned char *r, int n)
     wr += k, d->pending -= k;
 }
 
+/* ---- The SK5210 adapter and its PS/2 keyboard chip. A feature report to the adapter holds
+ * [1] relay opcode 0x8B, [2] command length, [3] reply length, [4] PS/2 wait, [5..] the command;
+ * the report read back holds [1] status (0 ok, 3 bad request, 5 no flash, 6 unknown opcode,
+ * 7 the keyboard refused the command), [2] reply length, [3..] the reply. The chip's flash has
+ * 64-byte pages: boot pages 0..3 (info at 0x24: part, version, revision, page size, app page,
+ * manufacturer page, manufacturer length), app pages 4..35 (info at 0x840: part, version,
+ * revision), manufacturer data at page 36. Flash writes are taken only in boot mode, and not to
+ * the boot pages. */
+enum { KB_FLASH = 0x1000, KB_PAGE = 64, KB_APP = 4, KB_MFR = 36, KB_MFR_LEN = 128, KB_PART = 0x7106 };
+static Flash kb_flash = { "HIDSTUB_PS2_FLASH", "hidstub-ps2kbd.bin", KB_FLASH };
+static unsigned char ps2_reply[16], temp[KB_PAGE + 2];
+static int kb_boot, kb_op, kb_temp_at;
+static unsigned kb_read_at, kb_sum;
+
+static int ps2_present(void) { return attached("HIDSTUB_NO_PS2"); }
+
+static unsigned kb_sum16(unsigned char *f, long s, long e)
+{
+    unsigned v = 0;
+    while (s <= e) v += f[s++];
+    return v & 0xFFFF;
+}
+
+/* Runs one PS/2 command, the reply in out; 0 when the chip takes it. */
+static int kb_command(unsigned char *f, const unsigned char *c, unsigned char *out)
+{
+    static const long area[3][2] = { { 0, KB_APP * KB_PAGE - 1 }, /* boot; manufacturer and app less their last two bytes */
+        { KB_MFR * KB_PAGE, KB_MFR * KB_PAGE + KB_MFR_LEN - 3 }, { KB_APP * KB_PAGE, KB_MFR * KB_PAGE - 3 } };
+    switch (c[0]) {
+    case 0xF5: case 0xF4: return 0; /* disable, enable scanning */
+    case 0xE1: out[0] = 0x01, out[1] = 0x0E; return 0; /* device id, low byte first */
+    case 0xDF: out[0] = kb_boot << 4 | kb_op; put16(out + 1, kb_sum); return 0; /* upgrade status */
+    case 0xDE: kb_boot = c[1] != 0, kb_op = 0; return 0; /* enter (1) or exit (0) boot mode */
+    case 0xD8: kb_read_at = c[1] | c[2] << 8; return 0; /* read start address */
+    case 0xD7: /* read 3 bytes */
+        for (int i = 0; i < 3; i++, kb_read_at++) out[i] = kb_read_at < KB_FLASH ? f[kb_read_at] : 0xFF;
+        return 0;
+    case 0xDC: /* checksum of an area: 0 boot, 1 manufacturer, 2 app */
+        if (c[1] > 2) return 1;
+        kb_sum = kb_sum16(f, area[c[1]][0], area[c[1]][1]), kb_op = 0xC;
+        return 0;
+    }
+    if (!kb_boot) return 1;
+    switch (c[0]) {
+    case 0xDB: kb_temp_at = c[1]; return 0; /* temp buffer index */
+    case 0xDA: /* 3 bytes into the temp buffer */
+        for (int i = 1; i <= 3; i++) if (kb_temp_at < (int)sizeof temp) temp[kb_temp_at++] = c[i];
+        return 0;
+    case 0xDD: /* temp buffer to a flash page; the status then carries the page's sum */
+        if (c[1] < KB_APP || c[1] >= KB_FLASH / KB_PAGE) return 1;
+        memcpy(f + c[1] * KB_PAGE, temp, KB_PAGE);
+        kb_sum = kb_sum16(f, c[1] * KB_PAGE, c[1] * KB_PAGE + KB_PAGE - 1), kb_op = 0xD;
+        return 0;
+    }
+    return 1;
+}
+
+static int ps2_set_feature(Dev *d, const unsigned char *r, int n, int master)
+{
+    static const unsigned char boot[] = { KB_PART & 0xFF, KB_PART >> 8, 0x10, 1, KB_PAGE, KB_APP, KB_MFR, KB_MFR_LEN };
+    int k = map_flash(&kb_flash);
+    unsigned char *f = kb_flash.p;
+    memset(ps2_reply, 0, sizeof ps2_reply);
+    if (k > 0) kb_boot = kb_op = kb_sum = 0; /* another flash file: another chip, just powered on */
+    if (k == 2) {
+        memset(f, 0xFF, KB_FLASH);
+        memcpy(f + 0x24, boot, sizeof boot), memcpy(f + 0x840, boot, 4);
+    }
+    if (r[1] != 0x8B) ps2_reply[0] = 6;
+    else if (n < 9 || r[2] < 1 || r[2] > 4 || r[3] > 3) ps2_reply[0] = 3;
+    else if (!f) ps2_reply[0] = 5;
+    else if (kb_command(f, r + 5, ps2_reply + 2)) ps2_reply[0] = 7, memset(ps2_reply + 2, 0, 3);
+    else ps2_reply[1] = r[3];
+    return 1;
+}
+
+static int ps2_get_feature(Dev *d, unsigned char *r, int n)
+{
+    memcpy(r + 1, ps2_reply, n - 1 < (int)sizeof ps2_reply ? n - 1 : (int)sizeof ps2_reply);
+    return 1;
+}
+
 /* ---- The device table. Input reports are shorter than output reports: Mono's FileStream, whose
  * buffer is the input report length, holds back a write of exactly its buffer size. */
 static Dev devs[] = {
     { "\\\\?\\hid#vid_3166&pid_5211#sk5211", 0x3166, 0x5211, 0x0100, 0xFF00, 1, 33, 65, 64,
       chip_present, chip_set_feature, chip_get_feature, chip_output, 0 },
+    { "\\\\?\\hid#vid_3166&pid_5210#sk5210", 0x3166, 0x5210, 0x0100, 0xFF00, 1, 0, 0, 65, /* feature only */
+      ps2_present, ps2_set_feature, ps2_get_feature, NULL, 0 },
 };
 #define NDEVS (int)(sizeof devs / sizeof devs[0])
 
