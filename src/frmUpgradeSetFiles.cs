@@ -14,16 +14,25 @@ namespace GenericHid
         private readonly TextBox txtCodePassword;
         private readonly TextBox txtMfrFile;
         private readonly TextBox txtMatrixFile;
+        /// <summary>
+        /// The upgrade file row, which only the serial set has.
+        /// </summary>
+        protected readonly TextBox txtUpgradeFile;
         private readonly Button btnOK = new Button();
         private readonly Button btnCancel = new Button();
         private bool noMatrixData;
 
-        public frmUpgradeSetFiles()
+        public frmUpgradeSetFiles() : this(false)
         {
+        }
+
+        protected frmUpgradeSetFiles(bool hasUpgradeFile)
+        {
+            int rows = hasUpgradeFile ? 5 : 4;
             SuspendLayout();
             AutoScaleDimensions = new SizeF(6F, 13F);
             AutoScaleMode = AutoScaleMode.Font;
-            ClientSize = new Size(480, 165);
+            ClientSize = new Size(480, 45 + rows * 30);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
             MaximizeBox = false;
@@ -36,8 +45,9 @@ namespace GenericHid
             txtCodePassword.UseSystemPasswordChar = true;
             txtMfrFile = SetFilesRow.Add(this, "txtMfrFile", "Mfr Data File:", 68, true);
             txtMatrixFile = SetFilesRow.Add(this, "txtMatrixFile", "Matrix Data File:", 98, true);
+            if (hasUpgradeFile) txtUpgradeFile = SetFilesRow.Add(this, "txtUpgradeFile", "Upgrade File:", 128, true);
 
-            SetFilesRow.AddOkCancel(this, btnOK, btnCancel, 132);
+            SetFilesRow.AddOkCancel(this, btnOK, btnCancel, 12 + rows * 30);
             ResumeLayout(false);
             PerformLayout();
         }
