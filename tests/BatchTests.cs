@@ -9,28 +9,8 @@ namespace GenericHid.Tests
     /// <summary>
     /// Runs the program's batch entry point in a fresh working folder, where it writes its report.
     /// </summary>
-    public class BatchTests : IDisposable
+    public class BatchTests : WorkingFolderTest
     {
-        private readonly string previousFolder = Directory.GetCurrentDirectory();
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "GenericHidTests", Guid.NewGuid().ToString("N"));
-
-        public BatchTests()
-        {
-            Directory.CreateDirectory(folder);
-            Directory.SetCurrentDirectory(folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.SetCurrentDirectory(previousFolder);
-            Directory.Delete(folder, true);
-        }
-
-        private static string Report()
-        {
-            return File.ReadAllText(Common.ReportFileName);
-        }
-
         [Theory]
         [InlineData("wrongCommand", "/X", "f.bin")]
         [InlineData("fileNotExist", "/V", "missing.bin")]

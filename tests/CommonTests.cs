@@ -4,22 +4,12 @@ using Xunit;
 
 namespace GenericHid.Tests
 {
-    public class CommonTests : IDisposable
+    public class CommonTests : WorkingFolderTest
     {
-        private readonly string previousFolder = Directory.GetCurrentDirectory();
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "GenericHidTests", Guid.NewGuid().ToString("N"));
-
-        public CommonTests()
-        {
-            Directory.CreateDirectory(folder);
-            Directory.SetCurrentDirectory(folder);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             Common.HideDisplay = false;
-            Directory.SetCurrentDirectory(previousFolder);
-            Directory.Delete(folder, true);
+            base.Dispose();
         }
 
         [Fact]
@@ -34,7 +24,7 @@ namespace GenericHid.Tests
             Common.DisplayResultSameLine(". Done");
             Common.DisplayResultNextLine("Next");
 
-            Assert.Equal("Read:... Done" + Environment.NewLine + "Next", File.ReadAllText(Common.ReportFileName));
+            Assert.Equal("Read:... Done" + Environment.NewLine + "Next", Report());
         }
 
         [Fact]

@@ -9,29 +9,22 @@ namespace GenericHid.Tests
     /// (stubs/hidstub.c), driven as frmMain drives them, each test from a fresh flash file in its
     /// own working folder; each job starts with a new Ps2Updater.
     /// </summary>
-    public class Ps2Tests : IDisposable
+    public class Ps2Tests : WorkingFolderTest
     {
         // The chip's application (code) and manufacturer area sizes.
         private const int CodeSize = 2048, MfrSize = 128;
-        private readonly string previousFolder = Directory.GetCurrentDirectory();
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "GenericHidTests", Guid.NewGuid().ToString("N"));
 
         public Ps2Tests()
         {
-            Directory.CreateDirectory(folder);
-            Directory.SetCurrentDirectory(folder);
             Environment.SetEnvironmentVariable("HIDSTUB_PS2_FLASH", Path.Combine(folder, "ps2.bin"));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Environment.SetEnvironmentVariable("HIDSTUB_PS2_FLASH", null);
             Environment.SetEnvironmentVariable("HIDSTUB_NO_PS2", null);
-            Directory.SetCurrentDirectory(previousFolder);
-            Directory.Delete(folder, true);
+            base.Dispose();
         }
-
-        private static string Report => File.ReadAllText(Common.ReportFileName);
 
         // An encrypted code file and a mfr file whose last two bytes are the sum of the others.
         private static byte[] Files(int codeSize, int seed, out byte[] mfr)
@@ -75,7 +68,7 @@ namespace GenericHid.Tests
             Files(CodeSize, 1, out _);
 
             Assert.True(Job(u => u.Program(false) && u.ProgramCounter == 1));
-            Assert.Contains("PartNo = 7106, Version = 10, Revision = 1, AppType = AppCode", Report);
+            Assert.Contains("PartNo = 7106, Version = 10, Revision = 1, AppType = AppCode", Report());
             Assert.True(Job(u => u.Verify(true, false)));
         }
 
@@ -97,7 +90,7 @@ namespace GenericHid.Tests
             Files(CodeSize / 2, 3, out _);
 
             Assert.False(Job(u => u.Program(false)));
-            Assert.Contains("Code File: Size is not matched. LoadedBufferSize = 1024 vs Target Size = 2048", Report);
+            Assert.Contains("Code File: Size is not matched. LoadedBufferSize = 1024 vs Target Size = 2048", Report());
         }
 
         [Fact]
@@ -106,7 +99,7 @@ namespace GenericHid.Tests
             Files(CodeSize, 4, out _);
 
             Assert.False(Job(u => u.Verify(true, false)));
-            Assert.Contains("Code File: checksum not matched.", Report);
+            Assert.Contains("Code File: checksum not matched.", Report());
         }
 
         [Fact]
@@ -116,7 +109,7 @@ namespace GenericHid.Tests
             Files(CodeSize, 5, out _);
 
             Assert.False(Job(u => u.Program(false)));
-            Assert.Contains("Comport Device is not found.", Report);
+            Assert.Contains("Comport Device is not found.", Report());
         }
     }
 }

@@ -10,19 +10,15 @@ namespace GenericHid.Tests
     /// against the SK6100 adapter stand-in (stubs/sk6100.c) on a pty, started afresh with a new
     /// flash for each test. Its SMBus chip 0x5295 sits at 0x2C, its HID-over-I2C chip 0x5294 at 0x2A.
     /// </summary>
-    public class SerialTests : IDisposable
+    public class SerialTests : WorkingFolderTest
     {
         private const byte SmbusChip = 0x2C, HidChip = 0x2A;
         private const string Password = "pw";
-        private readonly string previousFolder = Directory.GetCurrentDirectory();
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "GenericHidTests", Guid.NewGuid().ToString("N"));
         private readonly string port;
         private readonly Process adapter;
 
         public SerialTests()
         {
-            Directory.CreateDirectory(folder);
-            Directory.SetCurrentDirectory(folder);
             port = Path.Combine(folder, "ttySK6100");
             var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sk6100"), port)
             {
@@ -34,13 +30,12 @@ namespace GenericHid.Tests
             adapter.StandardOutput.ReadLine(); // the pty path, printed once the link is there
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             adapter.Kill();
             adapter.WaitForExit();
             adapter.Dispose();
-            Directory.SetCurrentDirectory(previousFolder);
-            Directory.Delete(folder, true);
+            base.Dispose();
         }
 
         private static byte[] Bytes(int size, int seed)
@@ -77,11 +72,6 @@ namespace GenericHid.Tests
             {
                 updater.Commander.CloseComPort();
             }
-        }
-
-        private static string Report()
-        {
-            return File.ReadAllText(Common.ReportFileName);
         }
 
         private void ProgramVerifyAndSave(byte address, SkCommunicationProtocol protocol, int codeSize, int upgradeSize, int mfrSize, int matrixSize)

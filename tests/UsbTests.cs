@@ -10,26 +10,21 @@ namespace GenericHid.Tests
     /// fresh flash file in its own working folder. Every batch run starts with new programmer
     /// objects, as a new process would.
     /// </summary>
-    public class UsbTests : IDisposable
+    public class UsbTests : WorkingFolderTest
     {
         // The chip's area sizes: setting (matrix), manufacturer and application (code).
         private const int MatrixSize = 1024, MfrSize = 128, CodeSize = 10240;
-        private readonly string previousFolder = Directory.GetCurrentDirectory();
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "GenericHidTests", Guid.NewGuid().ToString("N"));
 
         public UsbTests()
         {
-            Directory.CreateDirectory(folder);
-            Directory.SetCurrentDirectory(folder);
             Environment.SetEnvironmentVariable("HIDSTUB_FLASH", Path.Combine(folder, "flash.bin"));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Environment.SetEnvironmentVariable("HIDSTUB_FLASH", null);
             Environment.SetEnvironmentVariable("HIDSTUB_NO_CHIP", null);
-            Directory.SetCurrentDirectory(previousFolder);
-            Directory.Delete(folder, true);
+            base.Dispose();
         }
 
         private static byte[] Data(string fileName, int size, int seed)
@@ -58,7 +53,7 @@ namespace GenericHid.Tests
             byte[] matrix = Data("m.bin", MatrixSize, 1);
 
             Assert.Equal(0, Run("/P", "m.bin"));
-            Assert.Contains("Device is found. PartNo = 5211", File.ReadAllText(Common.ReportFileName));
+            Assert.Contains("Device is found. PartNo = 5211", Report());
             Assert.Equal(0, Run("/V", "m.bin"));
             Assert.Equal(0, Run("/R", "out.bin"));
             Assert.Equal(matrix, File.ReadAllBytes("out.bin"));
@@ -94,7 +89,7 @@ namespace GenericHid.Tests
             Data("m.bin", MatrixSize, 4);
 
             Assert.Equal(Code(SkProgrammer.ExecutionErrCode.deviceNotFound), Run("/P", "m.bin"));
-            Assert.Contains("Device is not found.", File.ReadAllText(Common.ReportFileName));
+            Assert.Contains("Device is not found.", Report());
         }
 
         [Fact]
