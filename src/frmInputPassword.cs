@@ -36,24 +36,9 @@ namespace GenericHid
             txtPassword.Size = new Size(223, 20);
             txtPassword.UseSystemPasswordChar = true;
 
-            btnOK.Name = "btnOK";
-            btnOK.Location = new Point(152, 45);
-            btnOK.Size = new Size(75, 23);
-            btnOK.Text = "OK";
-            btnOK.DialogResult = DialogResult.OK;
-
-            btnCancel.Name = "btnCancel";
-            btnCancel.Location = new Point(233, 45);
-            btnCancel.Size = new Size(75, 23);
-            btnCancel.Text = "Cancel";
-            btnCancel.DialogResult = DialogResult.Cancel;
-
             Controls.Add(lblPassword);
             Controls.Add(txtPassword);
-            Controls.Add(btnOK);
-            Controls.Add(btnCancel);
-            AcceptButton = btnOK;
-            CancelButton = btnCancel;
+            SetFilesRow.AddOkCancel(this, btnOK, btnCancel, 45);
             ResumeLayout(false);
             PerformLayout();
         }

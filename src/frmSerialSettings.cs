@@ -64,23 +64,8 @@ namespace GenericHid
             cboProtocol.SelectedIndex = 0;
             Controls.Add(cboProtocol);
 
-            btnOK.Name = "btnOK";
-            btnOK.Location = new Point(152, 104);
-            btnOK.Size = new Size(75, 23);
-            btnOK.Text = "OK";
-            btnOK.DialogResult = DialogResult.OK;
+            SetFilesRow.AddOkCancel(this, btnOK, btnCancel, 104);
             btnOK.Click += btnOK_Click;
-
-            btnCancel.Name = "btnCancel";
-            btnCancel.Location = new Point(233, 104);
-            btnCancel.Size = new Size(75, 23);
-            btnCancel.Text = "Cancel";
-            btnCancel.DialogResult = DialogResult.Cancel;
-
-            Controls.Add(btnOK);
-            Controls.Add(btnCancel);
-            AcceptButton = btnOK;
-            CancelButton = btnCancel;
             ResumeLayout(false);
             PerformLayout();
         }

@@ -98,7 +98,7 @@ namespace GenericHid
     }
 
     /// <summary>
-    /// Layout helper shared by frmUpgradeSetFiles and frmSerialSetFiles.
+    /// Layout helper of the dialogs: file rows, and the OK and Cancel buttons.
     /// </summary>
     internal static class SetFilesRow
     {
