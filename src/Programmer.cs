@@ -197,18 +197,5 @@ namespace GenericHid
                 return false;
             }
         }
-
-        /// <summary>
-        /// A plain sum of the bytes, as Bootloader reports it.
-        /// </summary>
-        public long CalculateChecksum(byte[] dataBuffer, long dataSize)
-        {
-            long checksum = 0;
-            for (long i = 0; i < dataSize; i++)
-            {
-                checksum += dataBuffer[i];
-            }
-            return checksum;
-        }
     }
 }

@@ -82,5 +82,19 @@ namespace GenericHid
         {
             return (int)code;
         }
+
+        /// <summary>
+        /// The checksum is a plain sum of unsigned bytes in a long, with no wrap. For example,
+        /// bytes 0xFF and 0x02 give 0x101.
+        /// </summary>
+        public long CalculateChecksum(byte[] dataBuffer, long dataSize)
+        {
+            long checksum = 0;
+            for (long i = 0; i < dataSize; i++)
+            {
+                checksum += dataBuffer[i];
+            }
+            return checksum;
+        }
     }
 }
