@@ -7,6 +7,8 @@
  * product code: GenericHid.exe.config maps those DLLs to this library (see build.sh).
  *   HIDSTUB_FLASH      flash file of the USB chip (default $TMPDIR/hidstub-sk5211.bin), made when absent
  *   HIDSTUB_NO_CHIP    set to anything but "" or "0": the USB chip is not attached
+ *   HIDSTUB_SETTING_IN_APP  set likewise when the flash file is made: its setting area lies in the app area
+ *   HIDSTUB_SK51       1: the USB chip is an SK51-family chip; 2: one that refuses every block commit
  *   HIDSTUB_PS2_FLASH  flash file of the PS/2 chip (default $TMPDIR/hidstub-ps2kbd.bin), made when absent
  *   HIDSTUB_NO_PS2     set to anything but "" or "0": the PS/2 adapter is not attached */
 #define _GNU_SOURCE
@@ -88,10 +90,13 @@ static unsigned sum16(long s, long e)
 
 /* A valid layout: the header at byte 80 (fields are little-endian word addresses, then the page
  * size in words and the part, BCD version and revision at 28..32; its last two bytes are the
- * 16-bit sum of the bytes before them), an app image with the same info at 28..32, a signature. */
+ * 16-bit sum of the bytes before them), an app image with the same info at 28..32, a signature.
+ * With HIDSTUB_SETTING_IN_APP the header puts the setting area inside the app area, at 0x3000. */
 static void format_flash(void)
 {
-    static const unsigned short words[] = { 0, (HDR + HDR_LEN - 1) / 2, 0, BOOT_END / 2, SET / 2, SET_END / 2,
+    const char *in_app = getenv("HIDSTUB_SETTING_IN_APP");
+    long set = in_app && *in_app && strcmp(in_app, "0") ? 0x3000 : SET;
+    const unsigned short words[] = { 0, (HDR + HDR_LEN - 1) / 2, 0, BOOT_END / 2, set / 2, (set + SET_END - SET) / 2,
         APP / 2, APP_END / 2, MFR / 2, MFR_END / 2, 0, 0, SIG / 2, PAGE / 2 };
     memset(fl, 0xFF, FLASH);
     memset(fl + HDR, 0, HDR_LEN);
@@ -157,6 +162,52 @@ static int writen(int fd, const unsigned char *b, int n)
     return 0;
 }
 
+/* With HIDSTUB_SK51 (1, or 2: it refuses every block commit) the chip is an SK51-family chip: part
+ * 0x5101, feature reports only, its setting area (the same bytes in the same flash file) in 128-byte
+ * blocks that move through a temp buffer. Commands in c: 0x80 reset, 0x81 info, 0x82 'S' 'k' block
+ * op (c[5]: 0 info, 1 temp buffer to block, 2 block to temp buffer; both set the pointer to 0),
+ * 0x83 set the temp buffer write pointer, 0x84 length and data at the pointer, 0x85 length and
+ * offset to read; 0x83 and 0x84 answer with the pointer. Status 4: the block was not written. */
+enum { B51 = 128, PART51 = 0x5101 };
+static unsigned char tb[B51];
+static int tb_at;
+
+static int sk51(void)
+{
+    const char *s = getenv("HIDSTUB_SK51");
+    return s && *s ? atoi(s) : 0;
+}
+
+static void sk51_command(const unsigned char *c, int n)
+{
+    long at = c[3] * (long)B51;
+    switch (c[0]) {
+    case 0x80: break;
+    case 0x81: put16(reply + 1, PART51), reply[3] = 100, reply[4] = 1; break;
+    case 0x82:
+        if (c[1] != 'S' || c[2] != 'k' || c[5] > 2 || at >= FLASH) reply[0] = 3;
+        else if (c[5] == 0) reply[1] = B51 / 8, put16(reply + 2, SET / B51), reply[4] = (SET_END + 1 - SET) / B51;
+        else if (tb_at = 0, c[5] == 2) memcpy(tb, fl + at, B51);
+        else if (at < SET || at > SET_END || sk51() == 2) reply[0] = 4;
+        else memcpy(fl + at, tb, B51);
+        break;
+    case 0x83:
+        if (c[1] >= B51) reply[0] = 3;
+        else reply[1] = tb_at = c[1];
+        break;
+    case 0x84:
+        if (tb_at + c[1] > B51 || c[1] > n - 3) reply[0] = 3;
+        else memcpy(tb + tb_at, c + 2, c[1]), reply[1] = tb_at += c[1];
+        break;
+    case 0x85:
+        if (c[2] + c[1] > B51 || c[1] > n - 2) reply[0] = 3;
+        else memcpy(reply + 1, tb + c[2], c[1]);
+        break;
+    default:
+        reply[0] = 6;
+    }
+}
+
 /* Command in r[1..]: opcode, start word (16 bits), end word (32 bits). The reply's byte 0 is the
  * status: 0 ok, 1 invalid address, 2 wrong password, 3 invalid parameter, 5 read error, 6 unknown. */
 static int chip_set_feature(Dev *d, const unsigned char *r, int n, int master)
@@ -166,6 +217,7 @@ static int chip_set_feature(Dev *d, const unsigned char *r, int n, int master)
     int in_range = s <= e && e < FLASH, writable = in_range && s > BOOT_END; /* boot area is locked */
     memset(reply, 0, sizeof reply);
     if (!flash()) { reply[0] = 5; return 1; }
+    if (sk51()) { sk51_command(c, n); return 1; }
     switch (c[0]) {
     case 0x80: /* reset: 0 power-on (app code, if signed), 1 or 2 boot code */
         boot_mode = c[1] != 0 || fl[SIG] != 0x5A;
@@ -204,9 +256,10 @@ static int chip_set_feature(Dev *d, const unsigned char *r, int n, int master)
             if (writen(master, in, d->in_len)) { reply[0] = 5; break; }
         }
         break;
-    case 0x88: { /* checksum of an area: 0 header, 1 boot, 2 setting, 3 app, 4 mfr */
-        static const long area[5][2] = { { HDR, HDR + HDR_LEN - 3 }, { 0, BOOT_END }, { SET, SET_END },
-                                         { APP, APP_END }, { MFR, MFR_END } };
+    case 0x88: { /* checksum of an area: 0 header, 1 boot, 2 setting (where the header puts it), 3 app, 4 mfr */
+        const long area[5][2] = { { HDR, HDR + HDR_LEN - 3 }, { 0, BOOT_END },
+            { (fl[HDR + 8] | fl[HDR + 9] << 8) * 2L, (fl[HDR + 10] | fl[HDR + 11] << 8) * 2L + 1 },
+            { APP, APP_END }, { MFR, MFR_END } };
         if (c[1] > 4) { reply[0] = 3; break; }
         unsigned v = sum16(area[c[1]][0], area[c[1]][1]);
         if (c[1] == 3) /* the chip keeps the app checksum at the app's end - 2, outside the sum */
