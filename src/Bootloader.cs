@@ -448,9 +448,9 @@ namespace GenericHid
                 if (MatrixDataFileName == "")
                 {
                     // With no matrix file, the default settings inside the code image are compared
-                    // instead. This indexes LoadedCodeBuffer, so it expects a code file to have
-                    // been loaded. A mismatch here clears bResult but leaves ErrCode unchanged.
-                    if (Commander.MyCodeInfo.IsSettingInApp)
+                    // instead, when a loaded code image reaches past them. A mismatch here clears
+                    // bResult but leaves ErrCode unchanged.
+                    if (Commander.MyCodeInfo.IsSettingInApp && LoadedCodeSize > Commander.MyCodeInfo.SettingInAppEndIndex)
                     {
                         Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will be executed on default matrix data in code file.");
                         for (long i = 0; i < Commander.MyCodeInfo.SettingArea.Size; i++)

@@ -24,6 +24,7 @@ namespace GenericHid.Tests
         {
             Environment.SetEnvironmentVariable("HIDSTUB_FLASH", null);
             Environment.SetEnvironmentVariable("HIDSTUB_NO_CHIP", null);
+            Environment.SetEnvironmentVariable("HIDSTUB_SETTING_IN_APP", null);
             base.Dispose();
         }
 
@@ -124,6 +125,18 @@ namespace GenericHid.Tests
             File.WriteAllBytes("code.bin", EncDec.Encrypt(Data(null, CodeSize / 2, 10), "pw"));
 
             Assert.Equal(Code(SkProgrammer.ExecutionErrCode.programCodeDataSizeNotMatched), Run("/P", "m.bin", "mfr.bin", "code.bin", "pw"));
+        }
+
+        [Fact]
+        public void UpdaterProgramsAMfrFileAloneOnAChipWithItsSettingsInTheCode()
+        {
+            Environment.SetEnvironmentVariable("HIDSTUB_SETTING_IN_APP", "1");
+            Data("mfr.bin", MfrSize, 11);
+            Bootloader bootloader = new Bootloader();
+            bootloader.SetFiles("", "", "mfr.bin", "");
+
+            Assert.True(bootloader.Load());
+            Assert.True(bootloader.Program(false));
         }
     }
 }
