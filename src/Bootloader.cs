@@ -448,8 +448,7 @@ namespace GenericHid
                 if (MatrixDataFileName == "")
                 {
                     // With no matrix file, the default settings inside the code image are compared
-                    // instead, when a loaded code image reaches past them. A mismatch here clears
-                    // bResult but leaves ErrCode unchanged.
+                    // instead, when a loaded code image reaches past them.
                     if (Commander.MyCodeInfo.IsSettingInApp && LoadedCodeSize > Commander.MyCodeInfo.SettingInAppEndIndex)
                     {
                         Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will be executed on default matrix data in code file.");
@@ -460,6 +459,7 @@ namespace GenericHid
                                 Common.DisplayResultNextLine("Matrix Data File: not matched at address 0x" + i.ToString("X") +
                                     " and LoadedBufferChecksum = 0x" + LoadedMatrixDataChecksum.ToString("X") + " vs TargetBufferChecksum = 0x" +
                                     ReadMatrixDataChecksum.ToString("X"));
+                                ErrCode = ExecutionErrCode.verifyMatrixDataBufferNotMatch;
                                 bResult = false;
                                 break;
                             }
