@@ -859,7 +859,10 @@ namespace GenericHid
                     SerialSettingsToolStripMenuItem_Click(null, null);
 
                 if (string.IsNullOrEmpty(MySerialUpdater.ComPortName))
+                {
+                    btnSerialProgram.Enabled = true;
                     return;
+                }
 
                 if (!MySerialUpdater.AreFilesSelected())
                 {

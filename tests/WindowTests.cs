@@ -37,5 +37,32 @@ namespace GenericHid.Tests
                 Common.frm = null;
             }
         }
+
+        [Fact]
+        public void SerialProgramWithTheSettingsCancelledLeavesItsButtonEnabled()
+        {
+            globals.guiIndicator = true;
+            try
+            {
+                using (frmMain form = new frmMain())
+                using (Timer cancel = new Timer { Interval = 100 })
+                {
+                    form.Show();
+                    form.Controls.OfType<TabControl>().Single().SelectedIndex = 2;
+                    // No port is set, so the settings dialog opens; the user cancels it.
+                    cancel.Tick += (s, e) => Application.OpenForms.OfType<frmSerialSettings>().ToList().ForEach(f => f.Close());
+                    cancel.Start();
+                    form.btnSerialProgram.PerformClick();
+
+                    Assert.True(form.btnSerialProgram.Enabled);
+                    form.Close();
+                }
+            }
+            finally
+            {
+                globals.guiIndicator = false;
+                Common.frm = null;
+            }
+        }
     }
 }
