@@ -684,7 +684,9 @@ namespace GenericHid
                 Byte nBlockIndex = (byte)(FlashOpWriteStartAddr / MyCodeInfo.FlashPageSize);
 
                 byte nWritingSize;
-                Int32 nNextWriteIndexInBuffer = 0;
+                // Writing starts at the start address's offset in the block, where
+                // CmdFwuSetWriteAddress put the device's write pointer.
+                Int32 nNextWriteIndexInBuffer = (Int32)(FlashOpWriteStartAddr % MyCodeInfo.FlashPageSize);
                 bool bLastPart = false;
                 while (!bLastPart)
                 {
@@ -709,8 +711,8 @@ namespace GenericHid
                         return false;
                     nNextWriteIndexInBuffer += nWritingSize;
                     // The device echoes its temporary buffer write pointer after each chunk. A
-                    // mismatch with the bytes sent so far stops before the block is committed, so
-                    // a lost or repeated chunk is never written to flash.
+                    // mismatch with the offset reached so far stops before the block is committed,
+                    // so a lost or repeated chunk is never written to flash.
                     if (CurResponse.BlockWriteAddr != (nNextWriteIndexInBuffer))
                         return false;
                     index += nWritingSize;

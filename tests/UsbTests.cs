@@ -25,6 +25,7 @@ namespace GenericHid.Tests
             Environment.SetEnvironmentVariable("HIDSTUB_FLASH", null);
             Environment.SetEnvironmentVariable("HIDSTUB_NO_CHIP", null);
             Environment.SetEnvironmentVariable("HIDSTUB_SETTING_IN_APP", null);
+            Environment.SetEnvironmentVariable("HIDSTUB_SK51", null);
             base.Dispose();
         }
 
@@ -137,6 +138,23 @@ namespace GenericHid.Tests
 
             Assert.True(bootloader.Load());
             Assert.True(bootloader.Program(false));
+        }
+
+        // An SK51-family chip: its setting area moves block by block through a temp buffer.
+        [Fact]
+        public void Sk51WriteFromInsideABlockLandsAtItsAddress()
+        {
+            Environment.SetEnvironmentVariable("HIDSTUB_SK51", "1");
+            UsbCommander usb = new UsbCommander();
+            Assert.True(usb.FindTheHid());
+            long block = usb.MyCodeInfo.SettingArea.StartAddr, at = block + 44;
+            byte[] data = Data(null, 20, 12), read = new byte[usb.MyCodeInfo.FlashPageSize];
+
+            Assert.True(usb.CmdFwuSetWriteAddress(at, at + data.Length - 1));
+            Assert.True(usb.CmdFwuData(data.Length, data, 0));
+            Assert.True(usb.Read(block, read.Length, read));
+            Assert.Equal(data, read.Skip(44).Take(data.Length));
+            Assert.Equal(Enumerable.Repeat((byte)0xFF, 44), read.Take(44));
         }
     }
 }
