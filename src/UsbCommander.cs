@@ -719,10 +719,12 @@ namespace GenericHid
                     FlashOpWriteStartAddr += nWritingSize;
                 }
                
-                    // The filled temporary buffer is committed to flash. Then GetInfo is issued,
-                    // and its result is what the method returns.
-                    Sk51CmdFlashBlockOperation(nBlockIndex, Sk51FlashOperation.Write);
-                    testResult = Sk51CmdFlashBlockOperation(nBlockIndex, Sk51FlashOperation.GetInfo);
+                    // The filled temporary buffer is committed to flash. A commit that fails or
+                    // that the device refuses (non-zero status) fails the write; otherwise GetInfo
+                    // is issued, and its result is what the method returns.
+                    testResult = Sk51CmdFlashBlockOperation(nBlockIndex, Sk51FlashOperation.Write) && ResponseBuffer[0] == 0;
+                    if (testResult)
+                        testResult = Sk51CmdFlashBlockOperation(nBlockIndex, Sk51FlashOperation.GetInfo);
                 return testResult;
             }
             else

@@ -156,5 +156,14 @@ namespace GenericHid.Tests
             Assert.Equal(data, read.Skip(44).Take(data.Length));
             Assert.Equal(Enumerable.Repeat((byte)0xFF, 44), read.Take(44));
         }
+
+        [Fact]
+        public void Sk51ChipThatRefusesTheBlockCommitFailsTheWrite()
+        {
+            Environment.SetEnvironmentVariable("HIDSTUB_SK51", "2");
+            Data("m.bin", MatrixSize, 13);
+
+            Assert.Equal(Code(SkProgrammer.ExecutionErrCode.programWriteMatrixFileFailed), Run("/P", "m.bin"));
+        }
     }
 }
