@@ -130,7 +130,7 @@ namespace GenericHid
                     bootloader.ErrCode = SkProgrammer.ExecutionErrCode.fileNotExist;
                     return false;
                 }
-                if (length == 3 && !File.Exists(MfrDataFileName))
+                if (!File.Exists(MfrDataFileName))
                 {
                     bootloader.ErrCode = SkProgrammer.ExecutionErrCode.fileNotExist;
                     return false;
