@@ -971,7 +971,7 @@ namespace GenericHid
             try
             {
                 myDeviceDetected = false;
-                CloseCommunications();
+                CloseCommunicaiton();
 
                 //  ***
                 //  API function: HidD_GetHidGuid
