@@ -169,11 +169,13 @@ namespace GenericHid
                 FileStream fs = File.OpenRead(MfrDataFileName);
                 BinaryReader binReader = new BinaryReader(fs);
 
-                // The file is copied into the fixed 65536-byte buffer, so a larger file makes
-                // CopyTo throw. Bytes past the file length stay zero from the clear above.
-                binReader.ReadBytes((int)fs.Length).CopyTo(LoadedMfrDataBuffer, 0);
-                LoadedMfrDataSize = (int)fs.Length;
+                // The file is closed first, then copied into the fixed 65536-byte buffer, so a
+                // larger file makes CopyTo throw with no file left open. Bytes past the file length
+                // stay zero from the clear above.
+                byte[] mfrData = binReader.ReadBytes((int)fs.Length);
                 fs.Close();
+                mfrData.CopyTo(LoadedMfrDataBuffer, 0);
+                LoadedMfrDataSize = mfrData.Length;
                           
                 LoadedMfrDataChecksum = CalculateChecksum(LoadedMfrDataBuffer, LoadedMfrDataSize);
                 Common.DisplayResultNextLine("Load Mfr data file successfully: Size = " + LoadedMfrDataSize +
@@ -193,9 +195,10 @@ namespace GenericHid
                 FileStream fs = File.OpenRead(MatrixDataFileName);
                 BinaryReader binReader = new BinaryReader(fs);
 
-                binReader.ReadBytes((int)fs.Length).CopyTo(LoadedMatrixDataBuffer, 0);
-                LoadedMatrixDataSize = (int)fs.Length;
+                byte[] matrixData = binReader.ReadBytes((int)fs.Length);
                 fs.Close();
+                matrixData.CopyTo(LoadedMatrixDataBuffer, 0);
+                LoadedMatrixDataSize = matrixData.Length;
                 
                 LoadedMatrixDataChecksum = CalculateChecksum(LoadedMatrixDataBuffer, LoadedMatrixDataSize);
 
