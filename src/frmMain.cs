@@ -366,10 +366,9 @@ namespace GenericHid
                         file_name = saveFileDialog1.FileName;
 
                         // The file is written only after the chip read succeeds, so a failed read
-                        // leaves any existing file untouched.
-                        if (MyProgrammer.Read())
+                        // leaves any existing file untouched. A file that cannot be written fails too.
+                        if (MyProgrammer.Read() && MyProgrammer.Save(file_name))
                         {
-                            MyProgrammer.Save(file_name);
                             Common.DisplayResultNextLine("Save --- OK", false);
                         }
                         else
@@ -609,11 +608,12 @@ namespace GenericHid
                         // passed so only the Mfr and Matrix files are written.
                         if (MyBootloader.Read(true, saveCode))
                         {
+                            bool saved;
                             if (saveCode)
-                                MyBootloader.Save(file_name + "_Code.bin", password, file_name + "_MfrData.bin", file_name + "_MatrixData.bin");
+                                saved = MyBootloader.Save(file_name + "_Code.bin", password, file_name + "_MfrData.bin", file_name + "_MatrixData.bin");
                             else
-                                MyBootloader.Save("", "", file_name + "_MfrData.bin", file_name + "_MatrixData.bin");
-                            Common.DisplayResultNextLine("Save --- OK", false);
+                                saved = MyBootloader.Save("", "", file_name + "_MfrData.bin", file_name + "_MatrixData.bin");
+                            Common.DisplayResultNextLine(saved ? "Save --- OK" : "Save --- FAILED", false);
                         }
                         else
                         {
