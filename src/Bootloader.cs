@@ -169,11 +169,13 @@ namespace GenericHid
                 FileStream fs = File.OpenRead(MfrDataFileName);
                 BinaryReader binReader = new BinaryReader(fs);
 
-                // The file is copied into the fixed 65536-byte buffer, so a larger file makes
-                // CopyTo throw. Bytes past the file length stay zero from the clear above.
-                binReader.ReadBytes((int)fs.Length).CopyTo(LoadedMfrDataBuffer, 0);
-                LoadedMfrDataSize = (int)fs.Length;
+                // The file is closed first, then copied into the fixed 65536-byte buffer, so a
+                // larger file makes CopyTo throw with no file left open. Bytes past the file length
+                // stay zero from the clear above.
+                byte[] mfrData = binReader.ReadBytes((int)fs.Length);
                 fs.Close();
+                mfrData.CopyTo(LoadedMfrDataBuffer, 0);
+                LoadedMfrDataSize = mfrData.Length;
                           
                 LoadedMfrDataChecksum = CalculateChecksum(LoadedMfrDataBuffer, LoadedMfrDataSize);
                 Common.DisplayResultNextLine("Load Mfr data file successfully: Size = " + LoadedMfrDataSize +
@@ -193,9 +195,10 @@ namespace GenericHid
                 FileStream fs = File.OpenRead(MatrixDataFileName);
                 BinaryReader binReader = new BinaryReader(fs);
 
-                binReader.ReadBytes((int)fs.Length).CopyTo(LoadedMatrixDataBuffer, 0);
-                LoadedMatrixDataSize = (int)fs.Length;
+                byte[] matrixData = binReader.ReadBytes((int)fs.Length);
                 fs.Close();
+                matrixData.CopyTo(LoadedMatrixDataBuffer, 0);
+                LoadedMatrixDataSize = matrixData.Length;
                 
                 LoadedMatrixDataChecksum = CalculateChecksum(LoadedMatrixDataBuffer, LoadedMatrixDataSize);
 
@@ -448,9 +451,8 @@ namespace GenericHid
                 if (MatrixDataFileName == "")
                 {
                     // With no matrix file, the default settings inside the code image are compared
-                    // instead. This indexes LoadedCodeBuffer, so it expects a code file to have
-                    // been loaded. A mismatch here clears bResult but leaves ErrCode unchanged.
-                    if (Commander.MyCodeInfo.IsSettingInApp)
+                    // instead, when a loaded code image reaches past them.
+                    if (Commander.MyCodeInfo.IsSettingInApp && LoadedCodeSize > Commander.MyCodeInfo.SettingInAppEndIndex)
                     {
                         Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will be executed on default matrix data in code file.");
                         for (long i = 0; i < Commander.MyCodeInfo.SettingArea.Size; i++)
@@ -460,6 +462,7 @@ namespace GenericHid
                                 Common.DisplayResultNextLine("Matrix Data File: not matched at address 0x" + i.ToString("X") +
                                     " and LoadedBufferChecksum = 0x" + LoadedMatrixDataChecksum.ToString("X") + " vs TargetBufferChecksum = 0x" +
                                     ReadMatrixDataChecksum.ToString("X"));
+                                ErrCode = ExecutionErrCode.verifyMatrixDataBufferNotMatch;
                                 bResult = false;
                                 break;
                             }

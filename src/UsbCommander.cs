@@ -684,7 +684,9 @@ namespace GenericHid
                 Byte nBlockIndex = (byte)(FlashOpWriteStartAddr / MyCodeInfo.FlashPageSize);
 
                 byte nWritingSize;
-                Int32 nNextWriteIndexInBuffer = 0;
+                // Writing starts at the start address's offset in the block, where
+                // CmdFwuSetWriteAddress put the device's write pointer.
+                Int32 nNextWriteIndexInBuffer = (Int32)(FlashOpWriteStartAddr % MyCodeInfo.FlashPageSize);
                 bool bLastPart = false;
                 while (!bLastPart)
                 {
@@ -709,18 +711,20 @@ namespace GenericHid
                         return false;
                     nNextWriteIndexInBuffer += nWritingSize;
                     // The device echoes its temporary buffer write pointer after each chunk. A
-                    // mismatch with the bytes sent so far stops before the block is committed, so
-                    // a lost or repeated chunk is never written to flash.
+                    // mismatch with the offset reached so far stops before the block is committed,
+                    // so a lost or repeated chunk is never written to flash.
                     if (CurResponse.BlockWriteAddr != (nNextWriteIndexInBuffer))
                         return false;
                     index += nWritingSize;
                     FlashOpWriteStartAddr += nWritingSize;
                 }
                
-                    // The filled temporary buffer is committed to flash. Then GetInfo is issued,
-                    // and its result is what the method returns.
-                    Sk51CmdFlashBlockOperation(nBlockIndex, Sk51FlashOperation.Write);
-                    testResult = Sk51CmdFlashBlockOperation(nBlockIndex, Sk51FlashOperation.GetInfo);
+                    // The filled temporary buffer is committed to flash. A commit that fails or
+                    // that the device refuses (non-zero status) fails the write; otherwise GetInfo
+                    // is issued, and its result is what the method returns.
+                    testResult = Sk51CmdFlashBlockOperation(nBlockIndex, Sk51FlashOperation.Write) && ResponseBuffer[0] == 0;
+                    if (testResult)
+                        testResult = Sk51CmdFlashBlockOperation(nBlockIndex, Sk51FlashOperation.GetInfo);
                 return testResult;
             }
             else
@@ -967,7 +971,7 @@ namespace GenericHid
             try
             {
                 myDeviceDetected = false;
-                CloseCommunications();
+                CloseCommunicaiton();
 
                 //  ***
                 //  API function: HidD_GetHidGuid
