@@ -135,11 +135,11 @@ namespace GenericHid
 
                     LoadedCodeChecksum = CalculateChecksum(LoadedCodeBuffer, LoadedCodeSize);
                     builtInCheckSum = (ushort)(LoadedCodeBuffer[LoadedCodeSize - 1] * 256 + LoadedCodeBuffer[LoadedCodeSize - 2]);
-                    builtInCheckSum = LoadedCodeChecksum;
 
                     if (LoadedCodeChecksum != builtInCheckSum)
                     {
                         Common.DisplayResultNextLine("Load code file failed: wrong checksum. BuiltIn = 0x" + builtInCheckSum.ToString("X") + " vs Calculated = 0x" + LoadedCodeChecksum.ToString("X"), false);
+                        LoadedCodeSize = 0;
                         return false;
                     }
 
@@ -173,6 +173,8 @@ namespace GenericHid
                 if (LoadedMfrDataChecksum != builtInCheckSum)
                 {
                     Common.DisplayResultNextLine("Load Mfr data file failed: wrong checksum. BuiltIn = 0x" + builtInCheckSum.ToString("X") + " vs Calculated = 0x" + LoadedMfrDataChecksum.ToString("X"), false);
+                    LoadedCodeSize = 0;
+                    LoadedMfrDataSize = 0;
                     return false;
                 }
 

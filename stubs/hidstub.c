@@ -302,6 +302,7 @@ static int ps2_set_feature(Dev *d, const unsigned char *r, int n, int master)
     if (k == 2) {
         memset(f, 0xFF, KB_FLASH);
         memcpy(f + 0x24, boot, sizeof boot), memcpy(f + 0x840, boot, 4);
+        put16(f + KB_MFR * KB_PAGE - 2, kb_sum16(f, KB_APP * KB_PAGE, KB_MFR * KB_PAGE - 3)); /* the app's checksum */
     }
     if (r[1] != 0x8B) ps2_reply[0] = 6;
     else if (n < 9 || r[2] < 1 || r[2] > 4 || r[3] > 3) ps2_reply[0] = 3;

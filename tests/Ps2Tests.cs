@@ -26,17 +26,23 @@ namespace GenericHid.Tests
             base.Dispose();
         }
 
-        // An encrypted code file and a mfr file whose last two bytes are the sum of the others.
-        private static byte[] Files(int codeSize, int seed, out byte[] mfr)
+        // An encrypted code file and a mfr file, each with the sum of its other bytes in its last
+        // two; a wrong byte is added to the one named.
+        private static byte[] Files(int codeSize, int seed, out byte[] mfr, string wrong = "")
         {
             Random random = new Random(seed);
             byte[] code = new byte[codeSize];
             mfr = new byte[MfrSize];
             random.NextBytes(code);
             random.NextBytes(mfr);
-            ushort sum = Ps2Updater.CalculateChecksum(mfr, MfrSize);
-            mfr[MfrSize - 2] = (byte)sum;
-            mfr[MfrSize - 1] = (byte)(sum >> 8);
+            foreach (byte[] file in new[] { code, mfr })
+            {
+                ushort sum = Ps2Updater.CalculateChecksum(file, file.Length);
+                file[file.Length - 2] = (byte)sum;
+                file[file.Length - 1] = (byte)(sum >> 8);
+            }
+            if (wrong == "code") code[0]++;
+            if (wrong == "mfr") mfr[0]++;
             File.WriteAllBytes("code.bin", EncDec.Encrypt(code, "pw"));
             File.WriteAllBytes("mfr.bin", mfr);
             return code;
@@ -100,6 +106,19 @@ namespace GenericHid.Tests
 
             Assert.False(Job(u => u.Verify(true, false)));
             Assert.Contains("Code File: checksum not matched.", Report());
+        }
+
+        // As Program & Verify does after the Load Files dialog: it programs what AreFilesSelected.
+        [Theory]
+        [InlineData("code", "Load code file failed: wrong checksum.")]
+        [InlineData("mfr", "Load Mfr data file failed: wrong checksum.")]
+        public void AFileWithAWrongChecksumIsNeitherLoadedNorProgrammed(string wrong, string message)
+        {
+            Files(CodeSize, 6, out _, wrong);
+
+            Assert.False(Job(u => { u.Load(); return u.AreFilesSelected() && u.Program(false); }, false));
+            Assert.Contains(message, Report());
+            Assert.DoesNotContain("programmed successfully", Report());
         }
 
         [Fact]
