@@ -562,6 +562,7 @@ namespace GenericHid
                     if (!Result)
                     {
                         Common.DisplayResultNextLine("Read partial page data failed.");
+                        return false;
                     }
                     Array.Copy(buffer, index, pageBuf, (addrInPage), (endAddrInPage - startAddr));
                 }

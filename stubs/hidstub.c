@@ -8,7 +8,8 @@
  *   HIDSTUB_FLASH      flash file of the USB chip (default $TMPDIR/hidstub-sk5211.bin), made when absent
  *   HIDSTUB_NO_CHIP    set to anything but "" or "0": the USB chip is not attached
  *   HIDSTUB_PS2_FLASH  flash file of the PS/2 chip (default $TMPDIR/hidstub-ps2kbd.bin), made when absent
- *   HIDSTUB_NO_PS2     set to anything but "" or "0": the PS/2 adapter is not attached */
+ *   HIDSTUB_NO_PS2     set to anything but "" or "0": the PS/2 adapter is not attached
+ *   HIDSTUB_PS2_BAD_PAGE  number of a PS/2 flash page whose reads fail */
 #define _GNU_SOURCE
 #include <errno.h>
 #include <fcntl.h>
@@ -269,9 +270,12 @@ static int kb_command(unsigned char *f, const unsigned char *c, unsigned char *o
     case 0xDF: out[0] = kb_boot << 4 | kb_op; put16(out + 1, kb_sum); return 0; /* upgrade status */
     case 0xDE: kb_boot = c[1] != 0, kb_op = 0; return 0; /* enter (1) or exit (0) boot mode */
     case 0xD8: kb_read_at = c[1] | c[2] << 8; return 0; /* read start address */
-    case 0xD7: /* read 3 bytes */
+    case 0xD7: { /* read 3 bytes; the page HIDSTUB_PS2_BAD_PAGE names cannot be read */
+        const char *bad = getenv("HIDSTUB_PS2_BAD_PAGE");
+        if (bad && *bad && kb_read_at / KB_PAGE == strtoul(bad, NULL, 0)) return 1;
         for (int i = 0; i < 3; i++, kb_read_at++) out[i] = kb_read_at < KB_FLASH ? f[kb_read_at] : 0xFF;
         return 0;
+    }
     case 0xDC: /* checksum of an area: 0 boot, 1 manufacturer, 2 app */
         if (c[1] > 2) return 1;
         kb_sum = kb_sum16(f, area[c[1]][0], area[c[1]][1]), kb_op = 0xC;

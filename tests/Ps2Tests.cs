@@ -23,6 +23,7 @@ namespace GenericHid.Tests
         {
             Environment.SetEnvironmentVariable("HIDSTUB_PS2_FLASH", null);
             Environment.SetEnvironmentVariable("HIDSTUB_NO_PS2", null);
+            Environment.SetEnvironmentVariable("HIDSTUB_PS2_BAD_PAGE", null);
             base.Dispose();
         }
 
@@ -119,6 +120,20 @@ namespace GenericHid.Tests
             Assert.False(Job(u => { u.Load(); return u.AreFilesSelected() && u.Program(false); }, false));
             Assert.Contains(message, Report());
             Assert.DoesNotContain("programmed successfully", Report());
+        }
+
+        [Fact]
+        public void APartialPageWriteStopsWhenThePageCannotBeRead()
+        {
+            Files(CodeSize, 7, out _);
+            Assert.True(Job(u => u.Program(false)));
+
+            // The first manufacturer page (36) cannot be read, so 8 bytes into it cannot be merged.
+            Environment.SetEnvironmentVariable("HIDSTUB_PS2_BAD_PAGE", "36");
+            Assert.False(Job(u => u.Commander.ResetToBootCodeIfNeeded() &&
+                u.Commander.Write(u.Commander.AppInfo.MfrFlashStartAddr + 8, 8, new byte[8], 0)));
+            Environment.SetEnvironmentVariable("HIDSTUB_PS2_BAD_PAGE", null);
+            Assert.True(Job(u => u.Verify(true, false)));
         }
 
         [Fact]
