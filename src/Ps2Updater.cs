@@ -190,7 +190,7 @@ namespace GenericHid
 
         public bool Program(bool reload)
         {
-            if (!Commander.myDeviceDetected) FindDevice();
+            if (!Commander.myDeviceDetected && !FindDevice()) return false;
             if (Commander.myDeviceDetected)
             {
                 bool bReturn;
@@ -383,7 +383,7 @@ namespace GenericHid
             ReadMatrixDataSize = 0;
             ReadMatrixDataChecksum= 0;
 
-            if (!Commander.myDeviceDetected) FindDevice();
+            if (!Commander.myDeviceDetected && !FindDevice()) return false;
 
             if (Commander.myDeviceDetected)
             {

@@ -145,5 +145,18 @@ namespace GenericHid.Tests
             Assert.False(Job(u => u.Program(false)));
             Assert.Contains("Comport Device is not found.", Report());
         }
+
+        [Fact]
+        public void ProgramAndReadWithNoDeviceFail()
+        {
+            Environment.SetEnvironmentVariable("HIDSTUB_NO_PS2", "1");
+            Files(CodeSize, 8, out _);
+
+            Ps2Updater updater = new Ps2Updater();
+            updater.SetFiles("code.bin", "pw", "mfr.bin", "");
+            Assert.True(updater.Load());
+            Assert.False(updater.Program(false));
+            Assert.False(updater.Read(false, true));
+        }
     }
 }
