@@ -147,6 +147,7 @@ namespace GenericHid
                 }
                 catch
                 {
+                    fs.Close();
                     Common.DisplayResultNextLine("Load code file failed: wrong password or wrong code file.", false);
                     return false;
                 }
@@ -163,9 +164,10 @@ namespace GenericHid
                 Common.DisplayResultNextLine("Manufacturer File: " + this.MfrDataFileName, false);
                 FileStream fs = File.OpenRead(this.MfrDataFileName);
                 BinaryReader br = new BinaryReader(fs);
-                br.ReadBytes((int)fs.Length).CopyTo(LoadedMfrDataBuffer, 0);
-                LoadedMfrDataSize = (int)fs.Length;
+                Byte[] mfrData = br.ReadBytes((int)fs.Length);
                 fs.Close();
+                mfrData.CopyTo(LoadedMfrDataBuffer, 0);
+                LoadedMfrDataSize = mfrData.Length;
 
                 LoadedMfrDataChecksum = CalculateChecksum(LoadedMfrDataBuffer, LoadedMfrDataSize);
                 UInt16 builtInCheckSum = (ushort)(LoadedMfrDataBuffer[LoadedMfrDataSize - 1] * 256 + LoadedMfrDataBuffer[LoadedMfrDataSize - 2]);
