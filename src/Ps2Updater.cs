@@ -135,11 +135,11 @@ namespace GenericHid
 
                     LoadedCodeChecksum = CalculateChecksum(LoadedCodeBuffer, LoadedCodeSize);
                     builtInCheckSum = (ushort)(LoadedCodeBuffer[LoadedCodeSize - 1] * 256 + LoadedCodeBuffer[LoadedCodeSize - 2]);
-                    builtInCheckSum = LoadedCodeChecksum;
 
                     if (LoadedCodeChecksum != builtInCheckSum)
                     {
                         Common.DisplayResultNextLine("Load code file failed: wrong checksum. BuiltIn = 0x" + builtInCheckSum.ToString("X") + " vs Calculated = 0x" + LoadedCodeChecksum.ToString("X"), false);
+                        LoadedCodeSize = 0;
                         return false;
                     }
 
@@ -147,6 +147,7 @@ namespace GenericHid
                 }
                 catch
                 {
+                    fs.Close();
                     Common.DisplayResultNextLine("Load code file failed: wrong password or wrong code file.", false);
                     return false;
                 }
@@ -163,9 +164,10 @@ namespace GenericHid
                 Common.DisplayResultNextLine("Manufacturer File: " + this.MfrDataFileName, false);
                 FileStream fs = File.OpenRead(this.MfrDataFileName);
                 BinaryReader br = new BinaryReader(fs);
-                br.ReadBytes((int)fs.Length).CopyTo(LoadedMfrDataBuffer, 0);
-                LoadedMfrDataSize = (int)fs.Length;
+                Byte[] mfrData = br.ReadBytes((int)fs.Length);
                 fs.Close();
+                mfrData.CopyTo(LoadedMfrDataBuffer, 0);
+                LoadedMfrDataSize = mfrData.Length;
 
                 LoadedMfrDataChecksum = CalculateChecksum(LoadedMfrDataBuffer, LoadedMfrDataSize);
                 UInt16 builtInCheckSum = (ushort)(LoadedMfrDataBuffer[LoadedMfrDataSize - 1] * 256 + LoadedMfrDataBuffer[LoadedMfrDataSize - 2]);
@@ -173,6 +175,8 @@ namespace GenericHid
                 if (LoadedMfrDataChecksum != builtInCheckSum)
                 {
                     Common.DisplayResultNextLine("Load Mfr data file failed: wrong checksum. BuiltIn = 0x" + builtInCheckSum.ToString("X") + " vs Calculated = 0x" + LoadedMfrDataChecksum.ToString("X"), false);
+                    LoadedCodeSize = 0;
+                    LoadedMfrDataSize = 0;
                     return false;
                 }
 
@@ -188,7 +192,7 @@ namespace GenericHid
 
         public bool Program(bool reload)
         {
-            if (!Commander.myDeviceDetected) FindDevice();
+            if (!Commander.myDeviceDetected && !FindDevice()) return false;
             if (Commander.myDeviceDetected)
             {
                 bool bReturn;
@@ -381,7 +385,7 @@ namespace GenericHid
             ReadMatrixDataSize = 0;
             ReadMatrixDataChecksum= 0;
 
-            if (!Commander.myDeviceDetected) FindDevice();
+            if (!Commander.myDeviceDetected && !FindDevice()) return false;
 
             if (Commander.myDeviceDetected)
             {
