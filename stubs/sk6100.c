@@ -43,8 +43,14 @@ static Chip smbus = { "sk6100-smbus-5295.flash", 0x2C, 0x5295, 0x5000, 0x0FFE,
     { {0x50, 0x8F}, {0x0000, 0x0FFF}, {0x1400, 0x1DFF}, {0x2000, 0x3FFF}, {0x1000, 0x101F}, {0x4000, 0x4FFF} } };
 static Chip hid = { "sk6100-hid-5294.flash", 0x2A, 0x5294, 0x2800, 0x07FE,
     { {0x50, 0x8F}, {0x0000, 0x07FF}, {0x0C00, 0x0FFF}, {0x1000, 0x1FFF}, {0x0800, 0x083F}, {0x2000, 0x27FF} } };
+/* SK6100_SMBUS_PART=5291: the boot-only part, with the fixed layout the program knows for it (no
+ * header read, setting area inside the application, manufacturer area at the setting start, no
+ * upgrade area); its application reports part 5220. */
+static Chip smbus5291 = { "sk6100-smbus-5291.flash", 0x2C, 0x5291, 0x4000, 0x06FE,
+    { {0x50, 0x8F}, {0x0000, 0x06FF}, {0x1000, 0x19FF}, {0x0700, 0x3FFE}, {0x1000, 0x101F}, {0, 0} } };
 
 static int master = -1, busmode;
+static int fail = -1, no_app;   /* SK6100_FAIL: the command the chips refuse; SK6100_NO_APP */
 static uint8_t adapter_addr;
 static const char *link_path;
 
@@ -96,13 +102,13 @@ static void open_flash(Chip *c, const char *dir)
     c->flash = mmap(NULL, c->size, PROT_READ | PROT_WRITE, MAP_SHARED, fd, 0);
     if (c->flash == MAP_FAILED) { perror(path); exit(1); }
     if (len != c->size) lay_out(c);
-    c->boot = c->flash[c->sig] != 0x5A;   /* unsigned application: the boot code stays */
+    c->boot = no_app || c->flash[c->sig] != 0x5A;   /* unsigned application: the boot code stays */
 }
 
 static void reset_chip(Chip *c, int to_boot)
 {
     if (to_boot) c->flash[c->sig] = 0xFF;  /* an update starts: the app counts as unsigned */
-    c->boot = to_boot || c->flash[c->sig] != 0x5A;
+    c->boot = no_app || to_boot || c->flash[c->sig] != 0x5A;
     c->writable = 0;
 }
 
@@ -128,7 +134,7 @@ static void read_flash(Chip *c, uint8_t *out, uint32_t n)
 
 static void info(Chip *c, uint8_t *p)
 {
-    put16(p, c->part);
+    put16(p, c->part == 0x5291 && !c->boot ? 0x5220 : c->part);
     put16(p + 2, c->boot ? 0x0100 : 0x0102);
     p[4] = 1;
     p[5] = c->boot ? 0x01 : 0x00;
@@ -165,8 +171,8 @@ static void smbus_write_word(uint8_t cmd, uint16_t word)
     Chip *c = &smbus;
     uint8_t d[3];
     switch (cmd) {
-    case 0x90: /* FWU init: into boot code */
-        if (word == PASSWORD) reset_chip(c, 1);
+    case 0x90: /* FWU init: into boot code; the 5291 has no write enable and takes writes from here */
+        if (word == PASSWORD) reset_chip(c, 1), c->writable = c->part == 0x5291;
         smbus_event(6, word == PASSWORD ? 1 : 4, NULL, 0);
         break;
     case 0xC7: c->writable = word == PASSWORD; break;       /* set password */
@@ -188,6 +194,11 @@ static void smbus_frame(uint8_t op, const uint8_t *f, int len)
 {
     Chip *c = &smbus;
     uint8_t r[80];
+    if (f[3] == fail) { /* refused: a write is answered with event 6, 4, a read is not acknowledged */
+        emit(op, op == 0x9C || op == 0xA2 ? ST_OK : ST_NO_ACK, NULL, 0);
+        if (op == 0x9C || op == 0xA2) smbus_event(6, 4, NULL, 0);
+        return;
+    }
     switch (op) {
     case 0x9C: /* write word: command, low, high */
         emit(op, ST_OK, NULL, 0);
@@ -276,8 +287,14 @@ static void hid_frame(uint8_t op, const uint8_t *f, int len)
     int n = len - 3;
     if (op == 170) { /* I2C write: register, then its data */
         int reg = n >= 2 ? d[0] | d[1] << 8 : -1;
-        emit(op, ST_OK, NULL, 0);
-        if (reg == 5 && n >= 17 && d[2] == 0x38 && d[3] == 0x03) hid_feature(d + 9);
+        int cmd = reg == 5 && n >= 17 ? d[9] : reg == 4 ? 8 : -1;   /* 8: output report 8 */
+        static const uint8_t none[2];
+        /* A refused command is not acknowledged, but a refused read (134) gets an empty input
+         * report, the only answer the chip has for it. */
+        emit(op, cmd == fail && cmd != 134 ? ST_NO_ACK : ST_OK, NULL, 0);
+        if (cmd == fail) {
+            if (cmd == 134) event(&hid, none, 2);
+        } else if (reg == 5 && n >= 17 && d[2] == 0x38 && d[3] == 0x03) hid_feature(d + 9);
         else if (reg == 4 && n >= 5) hid_output(d + 5, (d[2] | d[3] << 8) - 3 < n - 5 ? (d[2] | d[3] << 8) - 3 : n - 5);
     } else { /* 172 write-read: GET_REPORT of feature 8: length 11, report id, 8 bytes */
         uint8_t r[255] = { 11, 0, 8 };
@@ -330,6 +347,15 @@ int main(int argc, char **argv)
     const char *dir = getenv("SK6100_FLASH_DIR");
     if (!dir || !*dir) dir = getenv("TMPDIR");
     if (!dir || !*dir) dir = "/tmp";
+    const char *part = getenv("SK6100_SMBUS_PART"), *failing = getenv("SK6100_FAIL");
+    if (part && !strcmp(part, "5291")) smbus = smbus5291;
+    if (getenv("SK6100_MFR_IN_SETTING")) {   /* the manufacturer area inside the setting page */
+        smbus.file = "sk6100-smbus-5295-mfr-in-setting.flash";
+        smbus.area[AREA_MFR][0] = 0x1420;
+        smbus.area[AREA_MFR][1] = 0x143F;
+    }
+    if (failing && *failing) fail = (int)strtol(failing, NULL, 16);
+    no_app = getenv("SK6100_NO_APP") != NULL;
     open_flash(&smbus, dir);
     open_flash(&hid, dir);
 
