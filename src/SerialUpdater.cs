@@ -661,7 +661,8 @@ namespace GenericHid
 
                 if (MatrixDataFileName == "")
                 {
-                    if (CodeFileName != "")
+                    // Only a code image that holds the settings area has default matrix data.
+                    if (CodeFileName != "" && Commander.MyCodeInfo.IsSettingInApp)
                     {
                         Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will be executed on default matrix data in code file.");
                         for (Int64 i = 0; i < Commander.MyCodeInfo.SettingArea.Size; i++)

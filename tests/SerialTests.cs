@@ -15,27 +15,51 @@ namespace GenericHid.Tests
         private const byte SmbusChip = 0x2C, HidChip = 0x2A;
         private const string Password = "pw";
         private readonly string port;
-        private readonly Process adapter;
+        private Process adapter;
 
         public SerialTests()
         {
             port = Path.Combine(folder, "ttySK6100");
+            adapter = Start(null);
+        }
+
+        /// <summary>Starts the stand-in, with one of its switches (README) when given, e.g. "SK6100_NO_APP=1".</summary>
+        private Process Start(string setting)
+        {
             var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sk6100"), port)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
             start.EnvironmentVariables["SK6100_FLASH_DIR"] = folder;
-            adapter = Process.Start(start);
-            adapter.StandardOutput.ReadLine(); // the pty path, printed once the link is there
+            if (setting != null) start.EnvironmentVariables[setting.Split('=')[0]] = setting.Split('=')[1];
+            Process process = Process.Start(start);
+            process.StandardOutput.ReadLine(); // the pty path, printed once the link is there
+            return process;
         }
 
-        public override void Dispose()
+        private void Stop()
         {
             adapter.Kill();
             adapter.WaitForExit();
             adapter.Dispose();
+        }
+
+        private void Restart(string setting)
+        {
+            Stop();
+            adapter = Start(setting);
+        }
+
+        public override void Dispose()
+        {
+            Stop();
             base.Dispose();
+        }
+
+        private static SkCommunicationProtocol ProtocolOf(byte chip)
+        {
+            return chip == SmbusChip ? SkCommunicationProtocol.SMBUS_BOOT : SkCommunicationProtocol.HID_OVER_I2C_BOOT;
         }
 
         private static byte[] Bytes(int size, int seed)
@@ -137,6 +161,18 @@ namespace GenericHid.Tests
 
             Assert.False(OnDevice(updater, () => updater.Verify(true, false)));
             Assert.Contains("Matrix Data File: not matched at address 0x123", Report());
+        }
+
+        [Theory]
+        [InlineData(null, SmbusChip, 0x2000)]                    // matrix area outside the code
+        public void ACodeFileAloneIsProgrammedAndVerified(string setting, byte chip, int codeSize)
+        {
+            if (setting != null) Restart(setting);
+            SerialUpdater updater = Loaded(chip, ProtocolOf(chip), Bytes(codeSize, 1), null, null, null);
+
+            Assert.True(OnDevice(updater, () => updater.Program(false)), Report());
+            Assert.EndsWith("AppType = AppCode", Report());
+            Assert.True(OnDevice(updater, () => updater.Verify(true, false)), Report());
         }
 
         [Fact]
