@@ -76,7 +76,7 @@ namespace GenericHid
 			Common.DisplayResultNextLine("Read");
 			bool isOk = true;
 			Int64 buf_idx;
-			for (Int64 page = 0; page < length; page += buf_idx)
+			for (Int64 page = 0; isOk && page < length; page += buf_idx)
 			{
 				Common.DisplayResultSameLine(":");
 				// Each address window covers at most eight pages (page size shifted left by 3),

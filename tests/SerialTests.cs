@@ -175,6 +175,17 @@ namespace GenericHid.Tests
             Assert.True(OnDevice(updater, () => updater.Verify(true, false)), Report());
         }
 
+        [Theory]
+        [InlineData("SK6100_FAIL=C4", SmbusChip, "Device is not found.")]           // flash reads
+        public void AChipThatFailsAStepFailsTheProgramming(string setting, byte chip, string reportLine)
+        {
+            Restart(setting);
+            SerialUpdater updater = Loaded(chip, ProtocolOf(chip), Bytes(chip == SmbusChip ? 0x2000 : 0x1000, 1), null, null, null);
+
+            Assert.False(OnDevice(updater, () => updater.Program(false)));
+            Assert.Contains(reportLine, Report());
+        }
+
         [Fact]
         public void AnAdapterThatDoesNotAnswerLeavesTheDeviceNotFound()
         {
