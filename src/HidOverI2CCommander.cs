@@ -560,11 +560,11 @@ namespace GenericHid
             bool result = GetEventReport();
 
             length = 0;
-            if (result && buffer != null)
+            if (result && buffer != null && EventLength > 3)
             {
                 // The first three event payload bytes are skipped and only the data after them is
-                // copied; length receives the copied count, which is 0 when the read fails or
-                // buffer is null.
+                // copied; length receives the copied count, which is 0 when the read fails,
+                // buffer is null or the event carries no data.
                 Array.Copy(EventBuffer, 3L, buffer, index, (long)(EventLength - 3));
                 length = EventLength - 3;
             }

@@ -177,6 +177,7 @@ namespace GenericHid.Tests
 
         [Theory]
         [InlineData("SK6100_FAIL=C4", SmbusChip, "Device is not found.")]           // flash reads
+        [InlineData("SK6100_FAIL=86", HidChip, "Device is not found.")]             // flash reads
         public void AChipThatFailsAStepFailsTheProgramming(string setting, byte chip, string reportLine)
         {
             Restart(setting);
