@@ -170,12 +170,18 @@ namespace GenericHid
 				return false;
 			}
 			// Poll every 100 ms until the erase reports opcode zero; there is no retry limit, so a
-			// device that keeps answering with a nonzero opcode keeps this loop running.
+			// device that keeps answering with a nonzero opcode keeps this loop running. A failed
+			// status command fails the write, as the erase is then unconfirmed.
 			do
 			{
 				Thread.Sleep(100);
 				isOk = CmdFwuGetStatus();
 			} while (isOk && CurResponse.OpCode != 0);
+			if (isOk == false)
+			{
+				Common.DisplayResultNextLine("Erase Page Failed.");
+				return false;
+			}
 
 			isOk = CmdFwuSetWriteAddress(startAlignedAddr, endLastAddr);
 			if (isOk == false)

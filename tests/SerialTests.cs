@@ -178,6 +178,7 @@ namespace GenericHid.Tests
         [Theory]
         [InlineData("SK6100_FAIL=C4", SmbusChip, "Device is not found.")]           // flash reads
         [InlineData("SK6100_FAIL=86", HidChip, "Device is not found.")]             // flash reads
+        [InlineData("SK6100_FAIL=82", HidChip, "Erase Page Failed.")]               // status, polled while erasing
         public void AChipThatFailsAStepFailsTheProgramming(string setting, byte chip, string reportLine)
         {
             Restart(setting);
