@@ -635,11 +635,9 @@ namespace GenericHid
         //Write flash
         public override bool CmdFwuData(long length, byte[] buffer, long index)
         {
-            // The result of SendOutputReport is not passed on; this method returns true whatever
-            // the write did.
             bool result = SendOutputReport(buffer, index);
 
-            return true;
+            return result;
         }
 
         //Calculate checksum
