@@ -434,10 +434,12 @@ namespace GenericHid
                     CurResponse.VerificationStatus = EventBuffer[3];
                     CurResponse.Checksum = (ushort)(EventBuffer[5] * MAX_PACKET_LENGTH + EventBuffer[4]);
                 }
+                else
+                    err = false;
             }
 
             // If the event did not match, CurResponse keeps its earlier values, and those are
-            // still copied into the area here.
+            // still copied into the area here, but the result is false.
             switch (areaID)
             {
                 case SkAreaID.APP_AREA_ID:
