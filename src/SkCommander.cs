@@ -335,8 +335,7 @@ namespace GenericHid
 				if (myDeviceDetected == true)
 				{
 					// If a reset fails, wait and try again without searching for the device.
-					isOk = CmdReset(SkResetTo.PowerOnReset);
-					if (isOk == false)
+					if (CmdReset(SkResetTo.PowerOnReset) == false)
 					{
 						Thread.Sleep(250);
 						continue;

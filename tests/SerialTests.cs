@@ -181,6 +181,7 @@ namespace GenericHid.Tests
         [InlineData("SK6100_FAIL=82", HidChip, "Erase Page Failed.")]               // status, polled while erasing
         [InlineData("SK6100_FAIL=8", HidChip, "Code file was programmed with failure.")] // flash data
         [InlineData("SK6100_FAIL=C2", SmbusChip, "Calculate Setting Checksum Failed.")]
+        [InlineData("SK6100_NO_APP=1", SmbusChip, "Reset to AppCode failed.")]
         public void AChipThatFailsAStepFailsTheProgramming(string setting, byte chip, string reportLine)
         {
             Restart(setting);
