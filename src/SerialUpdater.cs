@@ -439,7 +439,7 @@ namespace GenericHid
                             // changed buffer.
                             Array.Copy(LoadedMfrDataBuffer, 0, LoadedMatrixDataBuffer, Commander.MyCodeInfo.MfrInSettingStartIndex, LoadedMfrDataSize);
                         }
-                        myReturn = Commander.Write(Commander.MyCodeInfo.MfrArea.StartAddr, LoadedMatrixDataSize, LoadedMatrixDataBuffer, 0);
+                        myReturn = Commander.Write(Commander.MyCodeInfo.SettingArea.StartAddr, LoadedMatrixDataSize, LoadedMatrixDataBuffer, 0);
                         if (myReturn)
                         {
                             Common.DisplayResultNextLine("Matrix Data file was programmed successfully.");
@@ -670,7 +670,7 @@ namespace GenericHid
                             // The manufacturer bytes inside the settings block are skipped,
                             // because they hold per-device data that the default settings in the
                             // code file are not expected to match.
-                            if (i >= Commander.MyCodeInfo.MfrInSettingStartIndex && i < (Commander.MyCodeInfo.MfrInSettingEndIndex + 1) * 2)
+                            if (i >= Commander.MyCodeInfo.MfrInSettingStartIndex && i <= Commander.MyCodeInfo.MfrInSettingEndIndex)
                             {
                                 continue;
                             }
@@ -701,7 +701,7 @@ namespace GenericHid
                             // The manufacturer range inside the settings block is skipped here
                             // too, so a matrix file compares equal even when the device holds
                             // different manufacturer data in that window.
-                            if (i >= Commander.MyCodeInfo.MfrInSettingStartIndex && i < (Commander.MyCodeInfo.MfrInSettingEndIndex + 1) * 2)
+                            if (i >= Commander.MyCodeInfo.MfrInSettingStartIndex && i <= Commander.MyCodeInfo.MfrInSettingEndIndex)
                             {
                                 continue;
                             }

@@ -192,6 +192,22 @@ namespace GenericHid.Tests
         }
 
         [Fact]
+        public void AMatrixFileGoesToTheSettingAreaWithTheManufacturerDataInside()
+        {
+            Restart("SK6100_MFR_IN_SETTING=1");
+            byte[] mfr = Bytes(0x20, 3), matrix = Bytes(0xA00, 4);
+            SerialUpdater updater = Loaded(SmbusChip, SkCommunicationProtocol.SMBUS_BOOT, null, null, mfr, matrix);
+            Assert.True(OnDevice(updater, () => updater.Program(false)), Report());
+
+            // Only the manufacturer bytes are left out of the matrix comparison.
+            matrix[0x40] ^= 0x40;
+            File.WriteAllBytes("matrix.bin", matrix);
+            Assert.True(updater.Load());
+            Assert.False(OnDevice(updater, () => updater.Verify(true, false)));
+            Assert.Contains("Matrix Data File: not matched at address 0x40", Report());
+        }
+
+        [Fact]
         public void AnAdapterThatDoesNotAnswerLeavesTheDeviceNotFound()
         {
             Process.Start("kill", "-STOP " + adapter.Id).WaitForExit();
