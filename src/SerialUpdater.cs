@@ -616,10 +616,9 @@ namespace GenericHid
                             // Bytes in this range and the two checksum positions are skipped, so
                             // the embedded settings block and the stored application checksum may
                             // differ from the file without failing verification. The range runs
-                            // from SettingInAppStartIndex up to, but not including,
-                            // (SettingInAppEndIndex + 1) * 2.
-                            if ((i >= Commander.MyCodeInfo.SettingInAppStartIndex && i < (Commander.MyCodeInfo.SettingInAppEndIndex + 1) * 2) ||
-                                (i == Commander.MyCodeInfo.AppChecksumAddr || i == Commander.MyCodeInfo.AppChecksumAddr * 2 + 1))
+                            // from SettingInAppStartIndex through SettingInAppEndIndex.
+                            if ((i >= Commander.MyCodeInfo.SettingInAppStartIndex && i <= Commander.MyCodeInfo.SettingInAppEndIndex) ||
+                                (i == Commander.MyCodeInfo.AppChecksumInAppIndex || i == Commander.MyCodeInfo.AppChecksumInAppIndex + 1))
                             {
                                 Debug.WriteLine(i);
                                 continue;

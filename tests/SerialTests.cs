@@ -165,6 +165,7 @@ namespace GenericHid.Tests
 
         [Theory]
         [InlineData(null, SmbusChip, 0x2000)]                    // matrix area outside the code
+        [InlineData("SK6100_SMBUS_PART=5291", SmbusChip, 0x38FF)] // the chip stores a checksum in the code
         public void ACodeFileAloneIsProgrammedAndVerified(string setting, byte chip, int codeSize)
         {
             if (setting != null) Restart(setting);
