@@ -100,7 +100,7 @@ namespace GenericHid
 						break;
 					}
 					// Clamp the count so that a chunk cannot copy past the requested length.
-					bytesReceived = System.Math.Min(bytesReceived, length - buf_idx);
+					bytesReceived = System.Math.Min(bytesReceived, length - page - buf_idx);
 					Array.Copy(responseBuffer, 0, buffer, index, bytesReceived);
 					index += bytesReceived;
 					// A dot is printed whenever the copy crosses a page boundary.
