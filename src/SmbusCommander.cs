@@ -265,8 +265,8 @@ namespace GenericHid
         }
 
         /// <summary>
-        /// Succeeds only when the event's first byte is 6 and its second byte is 1. The second byte
-        /// is kept in ErrorCode.
+        /// Succeeds only when the event's code (byte 1) is 6 and its status (byte 2) is 1. The
+        /// status is kept in ErrorCode.
         /// </summary>
         public override bool CmdFwuInit()
         {
@@ -276,10 +276,10 @@ namespace GenericHid
             MessageBuffer[2] = 0xC3;
 
             bool err = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, true);
-            if (err && EventBuffer[0] == 6)
+            if (err && EventBuffer[1] == 6)
             {
-                ErrorCode = EventBuffer[1];
-                err = (EventBuffer[1] == 1);
+                ErrorCode = EventBuffer[2];
+                err = (EventBuffer[2] == 1);
             }
             else
                 err = false;
