@@ -397,6 +397,7 @@ namespace GenericHid
 
             BootFwInfo.Clear();
             AppFwInfo.Clear();
+            UpgradeFwInfo.Clear();
             UpgradeArea.Clear();
         }
     }
