@@ -121,8 +121,8 @@ namespace GenericHid
             }
 
             UpgradeMethod = (SkAreaUpgradeMethod)((featureByte >> 1) & 7);
-            // The mask 2 after a shift of 4 keeps only bit 5, so Location is always 0 or 2.
-            Location = (SkAreaLocation)((featureByte >> 4) & 2);
+            // Bits 4 and 5 hold the location.
+            Location = (SkAreaLocation)((featureByte >> 4) & 3);
         }
     }
 
