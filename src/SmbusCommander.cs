@@ -304,7 +304,7 @@ namespace GenericHid
 
             err = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, false);
 
-            return true;
+            return err;
         }
 
         /// <summary>
