@@ -278,6 +278,7 @@ namespace GenericHid
             }
             catch (Exception ex)
             {
+                Common.HideDisplay = false;
                 Common.HandleException("Commander:" + System.Reflection.MethodBase.GetCurrentMethod(), ex);
                 throw;
             }
