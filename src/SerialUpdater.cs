@@ -270,10 +270,12 @@ namespace GenericHid
                 FileStream fs = File.OpenRead(MfrDataFileName);
                 BinaryReader reader = new BinaryReader(fs);
                 // Manufacturer and matrix files are plain, not encrypted. They are copied into the
-                // fixed 0x10000-byte buffer, so a file larger than 64 KB throws here.
-                reader.ReadBytes((Int32)fs.Length).CopyTo(LoadedMfrDataBuffer, 0);
-                LoadedMfrDataSize = (Int32)fs.Length;
+                // fixed 0x10000-byte buffer, so a file larger than 64 KB throws here, once the
+                // file is closed.
+                Byte[] myData = reader.ReadBytes((Int32)fs.Length);
                 fs.Close();
+                myData.CopyTo(LoadedMfrDataBuffer, 0);
+                LoadedMfrDataSize = myData.Length;
 
                 LoadedMfrDataChecksum = CalculateChecksum(LoadedMfrDataBuffer, LoadedMfrDataSize);
                 Common.DisplayResultNextLine("Load Mfr data file suscessfully: Size = " + LoadedMfrDataSize.ToString() + " Checksum = 0x" + LoadedMfrDataChecksum.ToString("X"));
@@ -291,9 +293,10 @@ namespace GenericHid
 
                 FileStream fs = File.OpenRead(MatrixDataFileName);
                 BinaryReader reader = new BinaryReader(fs);
-                reader.ReadBytes((Int32)fs.Length).CopyTo(LoadedMatrixDataBuffer, 0);
-                LoadedMatrixDataSize = (Int32)fs.Length;
+                Byte[] myData = reader.ReadBytes((Int32)fs.Length);
                 fs.Close();
+                myData.CopyTo(LoadedMatrixDataBuffer, 0);
+                LoadedMatrixDataSize = myData.Length;
 
                 LoadedMatrixDataChecksum = CalculateChecksum(LoadedMatrixDataBuffer, LoadedMatrixDataSize);
                 Common.DisplayResultNextLine("Load matrix data file suscessfully: Size = " + LoadedMatrixDataSize.ToString() + " Checksum = 0x" + LoadedMatrixDataChecksum.ToString("X"));
