@@ -663,8 +663,8 @@ namespace GenericHid
 
                 if (MatrixDataFileName == "")
                 {
-                    // Only a code image that holds the settings area has default matrix data.
-                    if (CodeFileName != "" && Commander.MyCodeInfo.IsSettingInApp)
+                    // Only a loaded code image that holds the settings area has default matrix data.
+                    if (CodeFileName != "" && Commander.MyCodeInfo.IsSettingInApp && LoadedCodeSize > Commander.MyCodeInfo.SettingInAppEndIndex)
                     {
                         Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will be executed on default matrix data in code file.");
                         for (Int64 i = 0; i < Commander.MyCodeInfo.SettingArea.Size; i++)
