@@ -278,6 +278,7 @@ namespace GenericHid
             }
             catch (Exception ex)
             {
+                Common.HideDisplay = false;
                 Common.HandleException("Commander:" + System.Reflection.MethodBase.GetCurrentMethod(), ex);
                 throw;
             }
@@ -560,11 +561,11 @@ namespace GenericHid
             bool result = GetEventReport();
 
             length = 0;
-            if (result && buffer != null)
+            if (result && buffer != null && EventLength > 3)
             {
                 // The first three event payload bytes are skipped and only the data after them is
-                // copied; length receives the copied count, which is 0 when the read fails or
-                // buffer is null.
+                // copied; length receives the copied count, which is 0 when the read fails,
+                // buffer is null or the event carries no data.
                 Array.Copy(EventBuffer, 3L, buffer, index, (long)(EventLength - 3));
                 length = EventLength - 3;
             }
@@ -635,11 +636,9 @@ namespace GenericHid
         //Write flash
         public override bool CmdFwuData(long length, byte[] buffer, long index)
         {
-            // The result of SendOutputReport is not passed on; this method returns true whatever
-            // the write did.
             bool result = SendOutputReport(buffer, index);
 
-            return true;
+            return result;
         }
 
         //Calculate checksum

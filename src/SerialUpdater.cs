@@ -270,10 +270,12 @@ namespace GenericHid
                 FileStream fs = File.OpenRead(MfrDataFileName);
                 BinaryReader reader = new BinaryReader(fs);
                 // Manufacturer and matrix files are plain, not encrypted. They are copied into the
-                // fixed 0x10000-byte buffer, so a file larger than 64 KB throws here.
-                reader.ReadBytes((Int32)fs.Length).CopyTo(LoadedMfrDataBuffer, 0);
-                LoadedMfrDataSize = (Int32)fs.Length;
+                // fixed 0x10000-byte buffer, so a file larger than 64 KB throws here, once the
+                // file is closed.
+                Byte[] myData = reader.ReadBytes((Int32)fs.Length);
                 fs.Close();
+                myData.CopyTo(LoadedMfrDataBuffer, 0);
+                LoadedMfrDataSize = myData.Length;
 
                 LoadedMfrDataChecksum = CalculateChecksum(LoadedMfrDataBuffer, LoadedMfrDataSize);
                 Common.DisplayResultNextLine("Load Mfr data file suscessfully: Size = " + LoadedMfrDataSize.ToString() + " Checksum = 0x" + LoadedMfrDataChecksum.ToString("X"));
@@ -291,9 +293,10 @@ namespace GenericHid
 
                 FileStream fs = File.OpenRead(MatrixDataFileName);
                 BinaryReader reader = new BinaryReader(fs);
-                reader.ReadBytes((Int32)fs.Length).CopyTo(LoadedMatrixDataBuffer, 0);
-                LoadedMatrixDataSize = (Int32)fs.Length;
+                Byte[] myData = reader.ReadBytes((Int32)fs.Length);
                 fs.Close();
+                myData.CopyTo(LoadedMatrixDataBuffer, 0);
+                LoadedMatrixDataSize = myData.Length;
 
                 LoadedMatrixDataChecksum = CalculateChecksum(LoadedMatrixDataBuffer, LoadedMatrixDataSize);
                 Common.DisplayResultNextLine("Load matrix data file suscessfully: Size = " + LoadedMatrixDataSize.ToString() + " Checksum = 0x" + LoadedMatrixDataChecksum.ToString("X"));
@@ -439,7 +442,7 @@ namespace GenericHid
                             // changed buffer.
                             Array.Copy(LoadedMfrDataBuffer, 0, LoadedMatrixDataBuffer, Commander.MyCodeInfo.MfrInSettingStartIndex, LoadedMfrDataSize);
                         }
-                        myReturn = Commander.Write(Commander.MyCodeInfo.MfrArea.StartAddr, LoadedMatrixDataSize, LoadedMatrixDataBuffer, 0);
+                        myReturn = Commander.Write(Commander.MyCodeInfo.SettingArea.StartAddr, LoadedMatrixDataSize, LoadedMatrixDataBuffer, 0);
                         if (myReturn)
                         {
                             Common.DisplayResultNextLine("Matrix Data file was programmed successfully.");
@@ -616,10 +619,9 @@ namespace GenericHid
                             // Bytes in this range and the two checksum positions are skipped, so
                             // the embedded settings block and the stored application checksum may
                             // differ from the file without failing verification. The range runs
-                            // from SettingInAppStartIndex up to, but not including,
-                            // (SettingInAppEndIndex + 1) * 2.
-                            if ((i >= Commander.MyCodeInfo.SettingInAppStartIndex && i < (Commander.MyCodeInfo.SettingInAppEndIndex + 1) * 2) ||
-                                (i == Commander.MyCodeInfo.AppChecksumAddr || i == Commander.MyCodeInfo.AppChecksumAddr * 2 + 1))
+                            // from SettingInAppStartIndex through SettingInAppEndIndex.
+                            if ((i >= Commander.MyCodeInfo.SettingInAppStartIndex && i <= Commander.MyCodeInfo.SettingInAppEndIndex) ||
+                                (i == Commander.MyCodeInfo.AppChecksumInAppIndex || i == Commander.MyCodeInfo.AppChecksumInAppIndex + 1))
                             {
                                 Debug.WriteLine(i);
                                 continue;
@@ -661,7 +663,8 @@ namespace GenericHid
 
                 if (MatrixDataFileName == "")
                 {
-                    if (CodeFileName != "")
+                    // Only a loaded code image that holds the settings area has default matrix data.
+                    if (CodeFileName != "" && Commander.MyCodeInfo.IsSettingInApp && LoadedCodeSize > Commander.MyCodeInfo.SettingInAppEndIndex)
                     {
                         Common.DisplayResultNextLine("Matrix Data File: File is not set and verification will be executed on default matrix data in code file.");
                         for (Int64 i = 0; i < Commander.MyCodeInfo.SettingArea.Size; i++)
@@ -669,7 +672,7 @@ namespace GenericHid
                             // The manufacturer bytes inside the settings block are skipped,
                             // because they hold per-device data that the default settings in the
                             // code file are not expected to match.
-                            if (i >= Commander.MyCodeInfo.MfrInSettingStartIndex && i < (Commander.MyCodeInfo.MfrInSettingEndIndex + 1) * 2)
+                            if (i >= Commander.MyCodeInfo.MfrInSettingStartIndex && i <= Commander.MyCodeInfo.MfrInSettingEndIndex)
                             {
                                 continue;
                             }
@@ -700,7 +703,7 @@ namespace GenericHid
                             // The manufacturer range inside the settings block is skipped here
                             // too, so a matrix file compares equal even when the device holds
                             // different manufacturer data in that window.
-                            if (i >= Commander.MyCodeInfo.MfrInSettingStartIndex && i < (Commander.MyCodeInfo.MfrInSettingEndIndex + 1) * 2)
+                            if (i >= Commander.MyCodeInfo.MfrInSettingStartIndex && i <= Commander.MyCodeInfo.MfrInSettingEndIndex)
                             {
                                 continue;
                             }

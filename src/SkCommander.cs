@@ -76,7 +76,7 @@ namespace GenericHid
 			Common.DisplayResultNextLine("Read");
 			bool isOk = true;
 			Int64 buf_idx;
-			for (Int64 page = 0; page < length; page += buf_idx)
+			for (Int64 page = 0; isOk && page < length; page += buf_idx)
 			{
 				Common.DisplayResultSameLine(":");
 				// Each address window covers at most eight pages (page size shifted left by 3),
@@ -100,7 +100,7 @@ namespace GenericHid
 						break;
 					}
 					// Clamp the count so that a chunk cannot copy past the requested length.
-					bytesReceived = System.Math.Min(bytesReceived, length - buf_idx);
+					bytesReceived = System.Math.Min(bytesReceived, length - page - buf_idx);
 					Array.Copy(responseBuffer, 0, buffer, index, bytesReceived);
 					index += bytesReceived;
 					// A dot is printed whenever the copy crosses a page boundary.
@@ -170,12 +170,18 @@ namespace GenericHid
 				return false;
 			}
 			// Poll every 100 ms until the erase reports opcode zero; there is no retry limit, so a
-			// device that keeps answering with a nonzero opcode keeps this loop running.
+			// device that keeps answering with a nonzero opcode keeps this loop running. A failed
+			// status command fails the write, as the erase is then unconfirmed.
 			do
 			{
 				Thread.Sleep(100);
 				isOk = CmdFwuGetStatus();
 			} while (isOk && CurResponse.OpCode != 0);
+			if (isOk == false)
+			{
+				Common.DisplayResultNextLine("Erase Page Failed.");
+				return false;
+			}
 
 			isOk = CmdFwuSetWriteAddress(startAlignedAddr, endLastAddr);
 			if (isOk == false)
@@ -329,8 +335,7 @@ namespace GenericHid
 				if (myDeviceDetected == true)
 				{
 					// If a reset fails, wait and try again without searching for the device.
-					isOk = CmdReset(SkResetTo.PowerOnReset);
-					if (isOk == false)
+					if (CmdReset(SkResetTo.PowerOnReset) == false)
 					{
 						Thread.Sleep(250);
 						continue;
