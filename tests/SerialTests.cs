@@ -148,19 +148,23 @@ namespace GenericHid.Tests
             Assert.Contains("Matrix Data File: Size is not matched. LoadedBufferSize = 2559 vs Target Size = 2560", Report());
         }
 
-        [Fact]
-        public void VerifyReportsTheFirstByteThatDiffersFromTheChip()
+        // With the mfr area inside the setting page, only the mfr bytes are left out of the check.
+        [Theory]
+        [InlineData(null, 0x123)]
+        [InlineData("SK6100_MFR_IN_SETTING=1", 0x40)]
+        public void VerifyReportsTheFirstByteThatDiffersFromTheChip(string setting, int changed)
         {
+            if (setting != null) Restart(setting);
             byte[] matrix = Bytes(0xA00, 4);
-            SerialUpdater updater = Loaded(SmbusChip, SkCommunicationProtocol.SMBUS_BOOT, null, null, null, matrix);
+            SerialUpdater updater = Loaded(SmbusChip, SkCommunicationProtocol.SMBUS_BOOT, null, null, setting == null ? null : Bytes(0x20, 3), matrix);
             Assert.True(OnDevice(updater, () => updater.Program(false)), Report());
 
-            matrix[0x123] ^= 0x40;
+            matrix[changed] ^= 0x40;
             File.WriteAllBytes("matrix.bin", matrix);
             Assert.True(updater.Load());
 
             Assert.False(OnDevice(updater, () => updater.Verify(true, false)));
-            Assert.Contains("Matrix Data File: not matched at address 0x123", Report());
+            Assert.Contains("Matrix Data File: not matched at address 0x" + changed.ToString("X"), Report());
         }
 
         [Theory]
@@ -190,22 +194,6 @@ namespace GenericHid.Tests
 
             Assert.False(OnDevice(updater, () => updater.Program(false)));
             Assert.Contains(reportLine, Report());
-        }
-
-        [Fact]
-        public void AMatrixFileGoesToTheSettingAreaWithTheManufacturerDataInside()
-        {
-            Restart("SK6100_MFR_IN_SETTING=1");
-            byte[] mfr = Bytes(0x20, 3), matrix = Bytes(0xA00, 4);
-            SerialUpdater updater = Loaded(SmbusChip, SkCommunicationProtocol.SMBUS_BOOT, null, null, mfr, matrix);
-            Assert.True(OnDevice(updater, () => updater.Program(false)), Report());
-
-            // Only the manufacturer bytes are left out of the matrix comparison.
-            matrix[0x40] ^= 0x40;
-            File.WriteAllBytes("matrix.bin", matrix);
-            Assert.True(updater.Load());
-            Assert.False(OnDevice(updater, () => updater.Verify(true, false)));
-            Assert.Contains("Matrix Data File: not matched at address 0x40", Report());
         }
 
         [Fact]
