@@ -137,21 +137,15 @@ namespace GenericHid.Tests
         }
 
         [Fact]
-        public void WithNoAdapterNoDeviceIsFound()
+        public void WithNoAdapterNoDeviceIsFoundAndProgramAndReadFail()
         {
             Environment.SetEnvironmentVariable("HIDSTUB_NO_PS2", "1");
             Files(CodeSize, 5, out _);
 
             Assert.False(Job(u => u.Program(false)));
             Assert.Contains("Comport Device is not found.", Report());
-        }
 
-        [Fact]
-        public void ProgramAndReadWithNoDeviceFail()
-        {
-            Environment.SetEnvironmentVariable("HIDSTUB_NO_PS2", "1");
-            Files(CodeSize, 8, out _);
-
+            // Program and Read themselves fail when their own device search finds nothing.
             Ps2Updater updater = new Ps2Updater();
             updater.SetFiles("code.bin", "pw", "mfr.bin", "");
             Assert.True(updater.Load());
