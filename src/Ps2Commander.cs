@@ -239,10 +239,10 @@ namespace GenericHid
                                 // If opening the full path fails, the part before "\kbd" is tried,
                                 // for example "...\abc\kbd" becomes "...\abc". This needs the
                                 // marker to appear after position 0.
-                                int MatrixProgrammerIndex = devicePathName[memberIndex].IndexOf(@"\kbd");
-                                if (MatrixProgrammerIndex > 0)
+                                int kbdIndex = devicePathName[memberIndex].IndexOf(@"\kbd");
+                                if (kbdIndex > 0)
                                 {
-                                    path = devicePathName[memberIndex].Substring(0,MatrixProgrammerIndex);
+                                    path = devicePathName[memberIndex].Substring(0,kbdIndex);
                                     hidHandle = FileIO.CreateFile((path), 0, FileIO.FILE_SHARE_READ | FileIO.FILE_SHARE_WRITE, IntPtr.Zero, FileIO.OPEN_EXISTING, 0, 0);
                                 }
                             }
@@ -275,7 +275,7 @@ namespace GenericHid
                                     //device must has one feature report in the range of 7~65 bytes
                                     if ((MyHid.Capabilities.FeatureReportByteLength >= 7 &&
                                         MyHid.Capabilities.FeatureReportByteLength <= 65) &&
-                                        ((MyHid.DeviceAttributes.VendorID == 0x3166 && MyHid.DeviceAttributes.ProductID == 0x5210)	 ||
+                                        ((MyHid.DeviceAttributes.VendorID == 0x3166 && MyHid.DeviceAttributes.ProductID == SK5210_PID)	 ||
                                          (MyHid.DeviceAttributes.VendorID == 0x1C40 && MyHid.DeviceAttributes.ProductID == 0x04d4)
 										))
                                     {
@@ -344,7 +344,7 @@ namespace GenericHid
                     {
                         // The ID is assembled little-endian in CmdGetDeviceId, and only 0x0e01 is
                         // accepted as the keyboard.
-                        if (Response_DeviceId == 0x0e01)
+                        if (Response_DeviceId == Sk7106Info.DEVICE_ID)
                         {
                             Result = GetDeviceInfo();
                             if (Result)
@@ -380,11 +380,11 @@ namespace GenericHid
         public bool GetDeviceInfo()
         {
             bool Result = true;
-            byte[] Buffer = new byte[9] { 0, 0, 0, 0, 0, 0, 0, 0, 0 };
+            byte[] Buffer = new byte[Sk7106Info.FLASH_BOOT_INFO_SIZE] { 0, 0, 0, 0, 0, 0, 0, 0, 0 };
 
             // The boot info block is read as 9 bytes. Bytes 0..7 are decoded below and byte 8 is
             // not used.
-            Result = Read(0x0024, 9, Buffer, 0);
+            Result = Read(Sk7106Info.FLASH_BOOT_INFO_ADDR, Sk7106Info.FLASH_BOOT_INFO_SIZE, Buffer, 0);
             if (!Result)
             {
                 Common.DisplayResultNextLine("Get device boot info failed");
@@ -401,8 +401,8 @@ namespace GenericHid
             AppInfo.SettingLength = Buffer[7];
 
             // get app code info
-            Buffer = new byte[9] { 0, 0, 0, 0, 0, 0, 0, 0, 0 };
-            Result = Read(0x840, 9, Buffer, 0);
+            Buffer = new byte[Sk7106Info.FLASH_APP_INFO_SIZE] { 0, 0, 0, 0, 0, 0, 0, 0, 0 };
+            Result = Read(Sk7106Info.FLASH_APP_INFO_ADDR, Sk7106Info.FLASH_APP_INFO_SIZE, Buffer, 0);
             if (!Result)
             {
                 Common.DisplayResultNextLine("Get device app info failed");
@@ -423,7 +423,7 @@ namespace GenericHid
 
             // CurAppType is set by CmdGetUpgradeStatus inside WaitForDone, so the boot/app choice
             // here depends on the poll just above succeeding.
-            if (CurAppType == 0) // app code
+            if (CurAppType == AppTypes.AppCode) // app code
             {
                 CurFwPartNo = AppInfo.AppFwPartNo;
                 CurFwVersion = AppInfo.AppFwVersion;
@@ -607,13 +607,13 @@ namespace GenericHid
                     {
                         Array.Clear(blockBuf, 0, blockBuf.Length);
                         if (dataIdx < AppInfo.FlashPageSize)
-                            blockBuf[0] = (byte)pageBuf[dataIdx];
+                            blockBuf[0] = pageBuf[dataIdx];
                         dataIdx++;
                         if (dataIdx < AppInfo.FlashPageSize)
-                            blockBuf[1] = (byte)pageBuf[dataIdx];
+                            blockBuf[1] = pageBuf[dataIdx];
                         dataIdx++;
                         if (dataIdx < AppInfo.FlashPageSize)
-                            blockBuf[2] = (byte)pageBuf[dataIdx];
+                            blockBuf[2] = pageBuf[dataIdx];
                         dataIdx++;
 
                         Result = CmdWriteData(blockBuf);
@@ -763,9 +763,9 @@ namespace GenericHid
             if (result)
             {
                 Response_UpgradeStatus = ResponseBuffer[0];
-                CurAppType = 0;
+                CurAppType = AppTypes.AppCode;
                 if ((Response_UpgradeStatus & UPGRADE_STATUS_IN_BOOT_MODE) != 0)
-                    CurAppType = 1;
+                    CurAppType = AppTypes.BootCode;
 
                 // The low nibble of the status byte names the last operation. The checksum fields
                 // are only meaningful after ops 0xc and 0xd, so the other ops leave them
@@ -859,9 +859,9 @@ namespace GenericHid
             MessageBuffer[0] = CMD_UPGRADE_WRITE_DATA;
             // Only the first three bytes of dataBuffer are sent, so the caller's 8-byte block
             // carries 3 data bytes.
-            MessageBuffer[1] = (byte)(dataBuffer[0]);
-            MessageBuffer[2] = (byte)(dataBuffer[1]);
-            MessageBuffer[3] = (byte)(dataBuffer[2]);
+            MessageBuffer[1] = dataBuffer[0];
+            MessageBuffer[2] = dataBuffer[1];
+            MessageBuffer[3] = dataBuffer[2];
             MessageLength = 4;
             ResponseLength = 0;
             bool result = Execute();
@@ -1185,7 +1185,7 @@ namespace GenericHid
             string info = "PartNo = " + CurFwPartNo.ToString("X") + ", " +
                           "Version = " + CurFwVersion.ToString("X") + ", "  +
                           "Revision = " + CurFwRevision.ToString("D");
-            if (CurAppType == 1)
+            if (CurAppType == AppTypes.BootCode)
             {
                 info += ", AppType = BootCode";
             }
