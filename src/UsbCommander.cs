@@ -47,8 +47,7 @@ namespace GenericHid
         private long FlashOpWriteEndAddr = 0;
 
         /// <summary>
-        /// Response status bytes at or above CMD_MIN mean "not finished" to Execute. CMD_MIN is
-        /// also the reset opcode, which Execute treats specially.
+        /// Response status bytes at or above CMD_MIN mean "not finished" to Execute.
         /// </summary>
         public const byte CMD_MIN = 0x80;
         public const byte CMD_RESET = 0x80;
@@ -119,14 +118,14 @@ namespace GenericHid
                             // becomes start*2 and an end becomes end*2+1, the last byte of that
                             // word. Example: words 0x0100..0x01FF map to bytes 0x0200..0x03FF.
                             MyCodeInfo.HeaderArea.EndAddr = ((ushort)bootArea[3] * MAX_PACKET_LENGTH + bootArea[2]) * 2 + 1;
-                            testResult = Read(MyCodeInfo.HeaderArea.StartAddr, (int)MyCodeInfo.HeaderArea.Size, bootArea, 0);
+                            testResult = Read(MyCodeInfo.HeaderArea.StartAddr, MyCodeInfo.HeaderArea.Size, bootArea, 0);
 
                             if (testResult)
                             {
                                 // The last two header bytes hold the checksum, low byte first. The
                                 // calculated checksum covers everything before them.
                                 MyCodeInfo.HeaderArea.StoredChecksum = (ushort)(bootArea[MyCodeInfo.HeaderArea.Size - 1] * MAX_PACKET_LENGTH + bootArea[MyCodeInfo.HeaderArea.Size - 2]);
-                                MyCodeInfo.HeaderArea.CalculatedChecksum = Common.CalculateChecksum(bootArea, (int)MyCodeInfo.HeaderArea.Size - 2, true);
+                                MyCodeInfo.HeaderArea.CalculatedChecksum = Common.CalculateChecksum(bootArea, MyCodeInfo.HeaderArea.Size - 2, true);
 
                                 if (MyCodeInfo.HeaderArea.IsValid)
                                 {
@@ -250,7 +249,7 @@ namespace GenericHid
 
                                 {
                                     MyCodeInfo.HeaderArea.StoredChecksum = (ushort)(bootArea[MyCodeInfo.HeaderArea.Size - 1] * MAX_PACKET_LENGTH + bootArea[MyCodeInfo.HeaderArea.Size - 2]);
-                                    MyCodeInfo.HeaderArea.CalculatedChecksum = Common.CalculateChecksum(bootArea, (int)MyCodeInfo.HeaderArea.Size - 2, true);
+                                    MyCodeInfo.HeaderArea.CalculatedChecksum = Common.CalculateChecksum(bootArea, MyCodeInfo.HeaderArea.Size - 2, true);
                                     testResult = MyCodeInfo.HeaderArea.IsValid;
 
                                     if (MyCodeInfo.HeaderArea.IsValid)
@@ -331,7 +330,7 @@ namespace GenericHid
             bool testResult = Execute(SkCommunicationType.FEATURE_CMD, false);
             if (testResult)
             {
-                MyCodeInfo.FlashPageSize = (Int32)(ResponseBuffer[2] << 8) + ResponseBuffer[1];
+                MyCodeInfo.FlashPageSize = (ResponseBuffer[2] << 8) + ResponseBuffer[1];
                 MyCodeInfo.IsFlashAddressInWord = false;
 
                 if ((ResponseBuffer[3] & 1) != 0)
@@ -843,7 +842,7 @@ namespace GenericHid
                 if (MyHid.Capabilities.FeatureReportByteLength <= 6)
                 {
                     CloseCommunications();
-                    ErrorCode = 49;
+                    ErrorCode = (byte)SkErrCode.ERR_NO_FEATURE_SUPPORT;
                     return false;
                 }
 
@@ -867,22 +866,22 @@ namespace GenericHid
                     // A failed send is retried once, except for reset. A reset always falls
                     // through to the close-and-return-true below, whether or not its send
                     // succeeded.
-                    if (MessageBuffer[0] != CMD_MIN)
+                    if (MessageBuffer[0] != CMD_RESET)
                     {
                         testResult = MyHid.SendFeatureReport(hidHandle, outputData);
                         if (!testResult)
                         {
                             CloseCommunications();
-                            ErrorCode = 48;
+                            ErrorCode = (byte)SkErrCode.ERR_TIMEOUT;
                             return false;
                         }
                     }
                 }
 
                 // In SK51 mode, 0x82 is the block operation and byte 5 is its operation code. Only
-                // operation 1 gets this 10 ms wait.
-                if (CurFwInfo.Protocol == SkCommunicationProtocol.USB_SK51XX_SETTING_ONLY && MessageBuffer[0] == SK52CMD_FLASHOP_GET_STATUS &&
-                    MessageBuffer[5] == 1)
+                // the write operation gets this 10 ms wait.
+                if (CurFwInfo.Protocol == SkCommunicationProtocol.USB_SK51XX_SETTING_ONLY && MessageBuffer[0] == SK51CMD_FLASH_BLOCK_OPERATION &&
+                    MessageBuffer[5] == (byte)Sk51FlashOperation.Write)
                 {
                     System.Threading.Thread.Sleep(10);
                 }
@@ -931,14 +930,14 @@ namespace GenericHid
                     TimeSpan t = DateTime.Now - timeStart;
                     // Polling gives up after 2 s. A status still at or above CMD_MIN then closes
                     // the session with error 48. A status of 10 at timeout returns true.
-                    if (t.TotalMilliseconds >= 2 * 1000)
+                    if (t.TotalMilliseconds >= MAX_RESPONSE_TIME)
                         break;
                 }
                 while (true);
                 if (ResponseBuffer[0] >= CMD_MIN)
                 {
                     CloseCommunications();
-                    ErrorCode = 48;
+                    ErrorCode = (byte)SkErrCode.ERR_TIMEOUT;
                     return false;
                 }
                 else
@@ -1023,7 +1022,7 @@ namespace GenericHid
                             {
                                 Debug.WriteLine("  HIDD_ATTRIBUTES structure filled without error.");
                                 Debug.WriteLine("  Structure size: " + MyHid.DeviceAttributes.Size);
-                                Debug.WriteLine("  Vendor ID: " + Convert.ToString((Int32)MyHid.DeviceAttributes.VendorID, 16));
+                                Debug.WriteLine("  Vendor ID: " + Convert.ToString(MyHid.DeviceAttributes.VendorID, 16));
                                 Debug.WriteLine("  Product ID: " + Convert.ToString(MyHid.DeviceAttributes.ProductID, 16));
                                 Debug.WriteLine("  Version Number: " + Convert.ToString(MyHid.DeviceAttributes.VersionNumber, 16));
 
@@ -1292,7 +1291,7 @@ namespace GenericHid
                     if (ResponseBuffer[4] != 0)
                         MyCodeInfo.SettingArea.EndAddr = MyCodeInfo.SettingArea.StartAddr + ResponseBuffer[4] * MyCodeInfo.FlashPageSize - 1;
                     else
-                        MyCodeInfo.SettingArea.EndAddr = MyCodeInfo.SettingArea.StartAddr + 10 * 256 - 1;
+                        MyCodeInfo.SettingArea.EndAddr = MyCodeInfo.SettingArea.StartAddr + Sk51xx_SettingSizeDefault - 1;
                 }
                 else
                     testResult = false;
@@ -1308,7 +1307,7 @@ namespace GenericHid
         public bool Sk51CmdSetTempBufWriteAddr(byte writeAddress)
         {
             MessageBuffer[0] = SK51CMD_SET_GET_TEMPBUF_WRITE_ADDRESS;
-            MessageBuffer[1] = (byte)writeAddress;
+            MessageBuffer[1] = writeAddress;
             MessageBuffer[2] = 0;
             bool testResult = Execute(SkCommunicationType.FEATURE_CMD, false);
 
