@@ -6,8 +6,7 @@ namespace GenericHid
 {
     /// <summary>
     /// SMBus variant of the serial commander. Each command builds its payload in MessageBuffer and
-    /// sends it through Execute. Despite the local name err, a true result means success
-    /// throughout.
+    /// sends it through Execute.
     /// </summary>
     internal class SmbusCommander : SerialCommander
     {
@@ -28,7 +27,7 @@ namespace GenericHid
         /// </summary>
         public override bool GetFlashOpInfo()
         {
-            bool err = false;
+            bool result = false;
             byte[] data = new byte[512];
 
             // These defaults apply to every part; the header read below can replace FlashPageSize.
@@ -54,7 +53,7 @@ namespace GenericHid
                     MyCodeInfo.HeaderArea.StartAddr = 0x50;
                     // Reads two pages from 0x50. With the default page size of 64, that is 128
                     // bytes. Header fields are byte pairs at fixed offsets, low byte first.
-                    err = Read(MyCodeInfo.HeaderArea.StartAddr, MyCodeInfo.FlashPageSize * 2, data, 0);
+                    result = Read(MyCodeInfo.HeaderArea.StartAddr, MyCodeInfo.FlashPageSize * 2, data, 0);
                     // The header stores end addresses as word addresses. Doubling gives the byte
                     // address, and +1 gives the last byte of that word. HeaderArea.Size then
                     // counts from 0x50 up to this byte, inclusive.
@@ -62,13 +61,13 @@ namespace GenericHid
 
                     // Size must stay below 128 so the checksum indices stay inside the bytes just
                     // read.
-                    if (err && MyCodeInfo.HeaderArea.Size < 128)
+                    if (result && MyCodeInfo.HeaderArea.Size < 128)
                     {
                         // The last two header bytes hold the stored checksum, low byte first. The
                         // calculated checksum covers only the bytes before them.
                         MyCodeInfo.HeaderArea.StoredChecksum = (ushort)(data[MyCodeInfo.HeaderArea.Size - 1] * MAX_PACKET_LENGTH + data[MyCodeInfo.HeaderArea.Size - 2]);
                         MyCodeInfo.HeaderArea.CalculatedChecksum = Common.CalculateChecksum(data, MyCodeInfo.HeaderArea.Size - 2, true);
-                        err = MyCodeInfo.HeaderArea.IsValid; //if invalid, can't boot
+                        result = MyCodeInfo.HeaderArea.IsValid; //if invalid, can't boot
 
                         if (MyCodeInfo.HeaderArea.IsValid)
                         {
@@ -102,16 +101,16 @@ namespace GenericHid
 
                             // Reuses data to read a header-sized block at the start of the app
                             // area. The upgrade area is read only if this read succeeds.
-                            err = Read(MyCodeInfo.AppArea.StartAddr, MyCodeInfo.HeaderArea.Size, data, 0);
-                            if (err)
+                            result = Read(MyCodeInfo.AppArea.StartAddr, MyCodeInfo.HeaderArea.Size, data, 0);
+                            if (result)
                             {
                                 MyCodeInfo.AppFwInfo.PartNumber = (ushort)(data[29] * MAX_PACKET_LENGTH + data[28]);
                                 MyCodeInfo.AppFwInfo.Version = (ushort)SkCommander.BcdToInt((ushort)(data[31] * MAX_PACKET_LENGTH + data[30]));
                                 MyCodeInfo.AppFwInfo.Revision = data[32];
                                 MyCodeInfo.AppFwInfo.AppType = SkAppType.AppCode;
 
-                                err = Read(MyCodeInfo.UpgradeArea.StartAddr, MyCodeInfo.HeaderArea.Size, data, 0);
-                                if (err)
+                                result = Read(MyCodeInfo.UpgradeArea.StartAddr, MyCodeInfo.HeaderArea.Size, data, 0);
+                                if (result)
                                 {
                                     MyCodeInfo.UpgradeFwInfo.PartNumber = (ushort)(data[29] * MAX_PACKET_LENGTH + data[28]);
                                     MyCodeInfo.UpgradeFwInfo.Version = (ushort)SkCommander.BcdToInt((ushort)(data[31] * MAX_PACKET_LENGTH + data[30]));
@@ -149,7 +148,7 @@ namespace GenericHid
                     // true.
                     MyCodeInfo.SettingArea.EndAddr = MyCodeInfo.SettingArea.StartAddr + 0xA00 - 1;
                     MyCodeInfo.MfrArea.EndAddr = MyCodeInfo.MfrArea.StartAddr + 32 - 1;
-                    err = true;
+                    result = true;
                     break;
 
                 // Same fixed layout as 0x5291, with the boot and app roles of the pair swapped.
@@ -173,14 +172,14 @@ namespace GenericHid
                     MyCodeInfo.AppArea.EndAddr = 0x3FFE;
                     MyCodeInfo.SettingArea.EndAddr = MyCodeInfo.SettingArea.StartAddr + 0xA00 - 1;
                     MyCodeInfo.MfrArea.EndAddr = MyCodeInfo.MfrArea.StartAddr + 32 - 1;
-                    err = true;
+                    result = true;
                     break;
 
                 default:
                     break;
             }
 
-            return err;
+            return result;
         }
 
         /// <summary>
@@ -189,11 +188,11 @@ namespace GenericHid
         public override bool CmdGetDeviceInfo()
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 0xC1;
+            MessageBuffer[0] = (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_GET_DEV_INFO;
 
-            bool err = Execute(SkCommunicationType.SMBUS_BLOCK_READ, false);
+            bool result = Execute(SkCommunicationType.SMBUS_BLOCK_READ, false);
 
-            return err;
+            return result;
         }
 
         /// <summary>
@@ -203,15 +202,15 @@ namespace GenericHid
         public override bool CmdReset(SkResetTo resetTo)
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 0xC0;
+            MessageBuffer[0] = (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_RESET;
 
-            bool err = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, true);
-            if (err)
+            bool result = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, true);
+            if (result)
             {
-                if (EventBuffer[1] != 4 && (EventBuffer[1] != 6 || EventBuffer[2] != 1))
-                    err = false;
+                if (EventBuffer[1] != (byte)SkSmbusEvent.SMBUS_KBC_EVENT_RESET_COMPLETE && (EventBuffer[1] != (byte)SkSmbusEvent.SMBUS_KBC_EVENT_FWU_STATUS || EventBuffer[2] != (byte)SkSmbusFwuStatusCode.SMBUS_KBC_FWU_READY_FOR_UPDATE))
+                    result = false;
             }
-            return err;
+            return result;
         }
 
         /// <summary>
@@ -234,12 +233,12 @@ namespace GenericHid
             FlashOpReadEndAddr = endAddr;
 
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 0xC3;
+            MessageBuffer[0] = (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_FWU_SET_ADDR;
             MessageBuffer[1] = (byte)((startAddr / 2) & 0xFF);            //word address, low
             MessageBuffer[2] = (byte)((((startAddr / 2) & 0xFF00) >> 8)); //word address, high
 
-            bool err = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, false);
-            return err;
+            bool result = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, false);
+            return result;
         }
 
         /// <summary>
@@ -249,10 +248,10 @@ namespace GenericHid
         public override bool CmdFwuReadData(ref long length, byte[] buffer, long index)
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 0xC4;
+            MessageBuffer[0] = (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_FWU_READ_DATA;
 
-            bool err = Execute(SkCommunicationType.SMBUS_BLOCK_READ, false);
-            if (err)
+            bool result = Execute(SkCommunicationType.SMBUS_BLOCK_READ, false);
+            if (result)
             {
                 length = ResponseBuffer[0];
                 for (int i = 0; i < length; i++)
@@ -261,7 +260,7 @@ namespace GenericHid
                 }
             }
 
-            return err;
+            return result;
         }
 
         /// <summary>
@@ -271,20 +270,20 @@ namespace GenericHid
         public override bool CmdFwuInit()
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 0x90;
+            MessageBuffer[0] = (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_FWU_INIT;
             MessageBuffer[1] = 0x0D;
             MessageBuffer[2] = 0xC3;
 
-            bool err = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, true);
-            if (err && EventBuffer[1] == 6)
+            bool result = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, true);
+            if (result && EventBuffer[1] == (byte)SkSmbusEvent.SMBUS_KBC_EVENT_FWU_STATUS)
             {
                 ErrorCode = EventBuffer[2];
-                err = (EventBuffer[2] == 1);
+                result = (EventBuffer[2] == (byte)SkSmbusFwuStatusCode.SMBUS_KBC_FWU_READY_FOR_UPDATE);
             }
             else
-                err = false;
+                result = false;
 
-            return err;
+            return result;
         }
 
         /// <summary>
@@ -292,19 +291,19 @@ namespace GenericHid
         /// </summary>
         public override bool CmdFwu_EnableWrite()
         {
-            bool err = true;
+            bool result = true;
             Array.Clear(ResponseBuffer, 0, ResponseBuffer.Length);
 
             if (CurFwInfo.PartNumber == 0x5220 || CurFwInfo.PartNumber == 0x5291)
-                return err;
+                return result;
 
             MessageBuffer[0] = 0xC7;
             MessageBuffer[1] = 0x0D;
             MessageBuffer[2] = 0xC3;
 
-            err = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, false);
+            result = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, false);
 
-            return err;
+            return result;
         }
 
         /// <summary>
@@ -325,12 +324,12 @@ namespace GenericHid
             FlashOpWriteEndAddr = endAddr;
 
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 0xC3;
+            MessageBuffer[0] = (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_FWU_SET_ADDR;
             MessageBuffer[1] = (byte)((startAddr / 2) & 0xFF);            //word address, low
             MessageBuffer[2] = (byte)((((startAddr / 2) & 0xFF00) >> 8)); //word address, high
 
-            bool err = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, false);
-            return err;
+            bool result = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, false);
+            return result;
         }
 
         /// <summary>
@@ -340,26 +339,26 @@ namespace GenericHid
         /// </summary>
         public override bool CmdFwuData(long length, byte[] buffer, long index)
         {
-            bool err;
+            bool result;
 
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 0x91;
+            MessageBuffer[0] = (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_FWU_UPDATE;
             MessageBuffer[1] = (byte)length;
             for (int i = 0; i < length; i++)
                 MessageBuffer[i + 2] = buffer[index + i];
             MessageLength = (int)length + 2;
 
-            err = Execute(SkCommunicationType.SMBUS_BLOCK_WRITE, true);
-            if (err && (EventBuffer[1] == 6) && (EventBuffer[2] == 5))
+            result = Execute(SkCommunicationType.SMBUS_BLOCK_WRITE, true);
+            if (result && (EventBuffer[1] == (byte)SkSmbusEvent.SMBUS_KBC_EVENT_FWU_STATUS) && (EventBuffer[2] == (byte)SkSmbusFwuStatusCode.SMBUS_KBC_FWU_PROGRAM_DONE))
             {
-                err = true;
+                result = true;
             }
             else
             {
-                err = false;
+                result = false;
             }
 
-            return err;
+            return result;
         }
 
         /// <summary>
@@ -368,7 +367,7 @@ namespace GenericHid
         /// </summary>
         public override bool CmdFwuDone(bool IsSetChecksum)
         {
-            bool err;
+            bool result;
 
             if (CurFwInfo.Protocol == SkCommunicationProtocol.SMBUS_BOOT)
             {
@@ -376,28 +375,28 @@ namespace GenericHid
                 {
                     // The device calculates the checksum first, and it is then written low byte
                     // first at AppChecksumAddr.
-                    err = CmdFwuCalculateChecksum(SkAreaID.APP_AREA_ID);
-                    if (!err) return err;
+                    result = CmdFwuCalculateChecksum(SkAreaID.APP_AREA_ID);
+                    if (!result) return result;
 
                     byte[] temp = new byte[2];
                     temp[0] = (byte)(CurResponse.Checksum & 0xFF);
                     temp[1] = (byte)(CurResponse.Checksum / MAX_PACKET_LENGTH);
-                    err = Write(MyCodeInfo.AppChecksumAddr, 2, temp, 0);
-                    if (!err) return err;
+                    result = Write(MyCodeInfo.AppChecksumAddr, 2, temp, 0);
+                    if (!result) return result;
                 }
 
                 Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-                MessageBuffer[0] = 0x92;
+                MessageBuffer[0] = (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_FWU_DONE;
                 MessageBuffer[1] = 0x00;
                 MessageBuffer[2] = 0x00;
-                err = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, true);
-                if (err)
+                result = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, true);
+                if (result)
                 {
-                    if (EventBuffer[1] != 6 || EventBuffer[2] != 6)
+                    if (EventBuffer[1] != (byte)SkSmbusEvent.SMBUS_KBC_EVENT_FWU_STATUS || EventBuffer[2] != (byte)SkSmbusFwuStatusCode.SMBUS_KBC_FWU_COMPLETE)
                     {
                         // On failure, ErrorCode takes event byte 2.
                         ErrorCode = EventBuffer[2];
-                        err = false;
+                        result = false;
                     }
                 }
             }
@@ -406,36 +405,36 @@ namespace GenericHid
                 byte[] temp = new byte[2];
                 temp[0] = 0x5A;
                 temp[1] = 0x00;
-                err = Write(MyCodeInfo.SignatureAddr, 2, temp, 0);
+                result = Write(MyCodeInfo.SignatureAddr, 2, temp, 0);
             }
 
-            return err;
+            return result;
         }
 
         public override bool CmdFwuCalculateChecksum(SkAreaID areaID)
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            bool err;
+            bool result;
 
-            // With an unset protocol and an area other than app, the device is not queried: status
+            // Under SMBUS_BOOT, for an area other than app, the device is not queried: status
             // 1 and checksum 0 are reported.
-            if (CurFwInfo.Protocol == default(SkCommunicationProtocol) && areaID != SkAreaID.APP_AREA_ID)
+            if (CurFwInfo.Protocol == SkCommunicationProtocol.SMBUS_BOOT && areaID != SkAreaID.APP_AREA_ID)
             {
                 CurResponse.VerificationStatus = 0x01;
                 CurResponse.Checksum = 0x0000;
-                err = true;
+                result = true;
             }
             else
             {
-                MessageBuffer[0] = 0xC2;
-                err = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, true);
-                if (err && (EventBuffer[1] == 6) && (EventBuffer[2] == 7))
+                MessageBuffer[0] = (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_FWU_CALC_CHECKSUM;
+                result = Execute(SkCommunicationType.SMBUS_WRITE_WORD_DATA, true);
+                if (result && (EventBuffer[1] == (byte)SkSmbusEvent.SMBUS_KBC_EVENT_FWU_STATUS) && (EventBuffer[2] == (byte)SkSmbusFwuStatusCode.SMBUS_KBC_FWU_CHECKSUM))
                 {
                     CurResponse.VerificationStatus = EventBuffer[3];
                     CurResponse.Checksum = (ushort)(EventBuffer[5] * MAX_PACKET_LENGTH + EventBuffer[4]);
                 }
                 else
-                    err = false;
+                    result = false;
             }
 
             // If the event did not match, CurResponse keeps its earlier values, and those are
@@ -463,7 +462,7 @@ namespace GenericHid
                     break;
             }
 
-            return err;
+            return result;
         }
 
         /// <summary>
@@ -492,33 +491,33 @@ namespace GenericHid
                         break;
 
                     case SkCommunicationType.SMBUS_WRITE_WORD_DATA:
-                        buffer[0] = 0x9C;
+                        buffer[0] = (byte)Sk6100CmdCode.CMD_SMBUS_WRITE_WORD_DATA;
                         buffer[1] = 6;
-                        buffer[2] = (byte)I2cSlaveAddress;
+                        buffer[2] = I2cSlaveAddress;
                         buffer[3] = MessageBuffer[0];
                         buffer[4] = MessageBuffer[1];
                         buffer[5] = MessageBuffer[2];
                         break;
 
                     case SkCommunicationType.SMBUS_READ_WORD_DATA:
-                        buffer[0] = 0x98;
+                        buffer[0] = (byte)Sk6100CmdCode.CMD_SMBUS_READ_WORD_DATA;
                         buffer[1] = 4;
-                        buffer[2] = (byte)I2cSlaveAddress;
+                        buffer[2] = I2cSlaveAddress;
                         buffer[3] = MessageBuffer[0];
                         break;
 
                     case SkCommunicationType.SMBUS_BLOCK_WRITE:
-                        buffer[0] = 0xA2;
+                        buffer[0] = (byte)Sk6100CmdCode.CMD_SMBUS_WRITE_BLOCK_DATA;
                         buffer[1] = (byte)(MessageLength + 3);
-                        buffer[2] = (byte)I2cSlaveAddress;
+                        buffer[2] = I2cSlaveAddress;
                         for (int i = 0; i < MessageLength; i++)
                             buffer[3 + i] = MessageBuffer[i];
                         break;
 
                     case SkCommunicationType.SMBUS_BLOCK_READ:
-                        buffer[0] = 0xA0;
+                        buffer[0] = (byte)Sk6100CmdCode.CMD_SMBUS_READ_BLOCK_DATA;
                         buffer[1] = 4;
-                        buffer[2] = (byte)I2cSlaveAddress;
+                        buffer[2] = I2cSlaveAddress;
                         buffer[3] = MessageBuffer[0];
                         break;
 
@@ -532,7 +531,7 @@ namespace GenericHid
                 bool ok = Adapter.WaitForBytes(3, 500);
                 if (!ok)
                 {
-                    ErrorCode = 0x30;
+                    ErrorCode = (byte)SkErrCode.ERR_TIMEOUT;
                     return ok;
                 }
                 buffer = new byte[3];
@@ -542,7 +541,7 @@ namespace GenericHid
                 ResponseLength = 0;
                 // A first byte other than 0xAF is a plain reply. Its second byte is the total
                 // length including the 3-byte header, and any excess is data.
-                if (buffer[0] != 0xAF)
+                if (buffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                 {
                     if (buffer[1] > 3)                                  // if response length > 3, means returned data
                     {
@@ -550,7 +549,7 @@ namespace GenericHid
                         ok = Adapter.WaitForBytes(len, 500);
                         if (!ok)
                         {
-                            ErrorCode = 0x30;
+                            ErrorCode = (byte)SkErrCode.ERR_TIMEOUT;
                             return ok;
                         }
                         Adapter.Comport.Read(ResponseBuffer, 0, len);   // read 'len' response bytes
@@ -567,7 +566,7 @@ namespace GenericHid
                 }
 
 
-                if (buffer[0] != 0xAF)                                  // if status not check sum
+                if (buffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)                                  // if status not check sum
                 {
                     // When an event is awaited, the event header overwrites buffer, so the 0xAF
                     // check below sees it.
@@ -576,7 +575,7 @@ namespace GenericHid
                         ok = Adapter.WaitForBytes(3, 500);  //wait for event
                         if (!ok)
                         {
-                            ErrorCode = 0x30;
+                            ErrorCode = (byte)SkErrCode.ERR_TIMEOUT;
                             return ok;
                         }
                         Adapter.Comport.Read(buffer, 0, 3);     // read 3 response bytes
@@ -584,7 +583,7 @@ namespace GenericHid
                 }
 
                 EventLength = 0;
-                if (buffer[0] == 0xAF)                                  // if event success
+                if (buffer[0] == (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)                                  // if event success
                 {
                     // Event payload after the header goes to EventBuffer. EventBuffer[0] is
                     // therefore the first byte after the header.
@@ -592,13 +591,13 @@ namespace GenericHid
                     if (len > 0)
                     {
                         // Commands 0xC0 and 0x92 get a 1500 ms wait instead of 500 ms.
-                        if (MessageBuffer[0] == 0xC0 || MessageBuffer[0] == 0x92)
+                        if (MessageBuffer[0] == (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_RESET || MessageBuffer[0] == (byte)SkSmbusCmdCode.SMBUS_KBC_CMD_FWU_DONE)
                             ok = Adapter.WaitForBytes(len, 1500);
                         else
                             ok = Adapter.WaitForBytes(len, 500);
                         if (!ok)
                         {
-                            ErrorCode = 0x30;
+                            ErrorCode = (byte)SkErrCode.ERR_TIMEOUT;
                             return ok;
                         }
                         Adapter.Comport.Read(EventBuffer, 0, len);
