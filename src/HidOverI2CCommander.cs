@@ -87,7 +87,7 @@ namespace GenericHid
         public override bool CmdSetControlParameter(byte parameterIndex, byte parameterValue)
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 134;
+            MessageBuffer[0] = (byte)Sk6100CmdCode.CMD_SET_CONTROL_PARAMETER;
             MessageBuffer[1] = 4; // msg len.
             MessageBuffer[2] = parameterIndex;
             MessageBuffer[3] = parameterValue;
@@ -126,7 +126,7 @@ namespace GenericHid
                 // A 175 header is an event frame; any other header is a reply, whose payload is
                 // read when longer than the 3-byte header, and whose status byte is checked when
                 // it has none.
-                if (tempBuffer[0] != 175)
+                if (tempBuffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                 {
                     if (tempBuffer[1] > 3)
                     {
@@ -152,7 +152,7 @@ namespace GenericHid
 
                 // If the reply was not itself an event and an event is expected, the next 3-byte
                 // header is read in its place.
-                if (tempBuffer[0] != 175)
+                if (tempBuffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                 {
                     if (isWaitEvent)
                     {
@@ -166,7 +166,7 @@ namespace GenericHid
                 }
 
                 EventLength = 0;
-                if (tempBuffer[0] == 175)
+                if (tempBuffer[0] == (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                 {
                     int length = tempBuffer[1] - 3;
                     if (length > 0)
@@ -303,7 +303,7 @@ namespace GenericHid
                 EventLength = 0;
                 // Only event frames (type 175) fill EventBuffer; any other header is read and
                 // dropped, and the method still returns true with EventLength 0.
-                if (tempBuffer[0] == 175)
+                if (tempBuffer[0] == (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                 {
                     int length = tempBuffer[1] - 3;
                     if (length > 0)
@@ -357,7 +357,7 @@ namespace GenericHid
                         // Header words are little-endian 16-bit word addresses; multiplying by 2
                         // gives a byte address and + 1 makes the end inclusive. For example bytes
                         // 2..3 = 0x3F,0x00 give word 0x003F and end byte 0x7F.
-                        MyCodeInfo.HeaderArea.EndAddr = (long)((buff[3] * MAX_PACKET_LENGTH + buff[2]) * 2 + 1);
+                        MyCodeInfo.HeaderArea.EndAddr = (buff[3] * MAX_PACKET_LENGTH + buff[2]) * 2 + 1;
                         // The header is read as two pages (128 bytes) into buff, so the checksum
                         // bytes at Size-2 and Size-1 can only be indexed when the header is under
                         // 128 bytes.
@@ -367,7 +367,7 @@ namespace GenericHid
                             // The stored checksum is the last two header bytes, little-endian, and
                             // is left out of the calculated checksum.
                             MyCodeInfo.HeaderArea.CalculatedChecksum = Common.CalculateChecksum(buff, MyCodeInfo.HeaderArea.Size - 2, true);
-                            ret = MyCodeInfo.HeaderArea.IsValid ? true : false;
+                            ret = MyCodeInfo.HeaderArea.IsValid;
                             if (MyCodeInfo.HeaderArea.IsValid)
                             {
 
@@ -375,15 +375,15 @@ namespace GenericHid
                                 // little-endian pairs from byte 4 on; starts are doubled to bytes,
                                 // ends are doubled and + 1 to keep the end inclusive.
                                 MyCodeInfo.BootArea.StartAddr = (buff[5] * MAX_PACKET_LENGTH + buff[4]) * 2;
-                                MyCodeInfo.BootArea.EndAddr = (long)((buff[7] * MAX_PACKET_LENGTH + buff[6]) * 2 + 1);
+                                MyCodeInfo.BootArea.EndAddr = (buff[7] * MAX_PACKET_LENGTH + buff[6]) * 2 + 1;
                                 MyCodeInfo.SettingArea.StartAddr = (buff[9] * MAX_PACKET_LENGTH + buff[8]) * 2;
-                                MyCodeInfo.SettingArea.EndAddr = (long)((buff[11] * MAX_PACKET_LENGTH + buff[10]) * 2 + 1);
+                                MyCodeInfo.SettingArea.EndAddr = (buff[11] * MAX_PACKET_LENGTH + buff[10]) * 2 + 1;
                                 MyCodeInfo.AppArea.StartAddr = (buff[13] * MAX_PACKET_LENGTH + buff[12]) * 2;
-                                MyCodeInfo.AppArea.EndAddr = (long)((buff[15] * MAX_PACKET_LENGTH + buff[14]) * 2 + 1);
+                                MyCodeInfo.AppArea.EndAddr = (buff[15] * MAX_PACKET_LENGTH + buff[14]) * 2 + 1;
                                 MyCodeInfo.MfrArea.StartAddr = (buff[17] * MAX_PACKET_LENGTH + buff[16]) * 2;
-                                MyCodeInfo.MfrArea.EndAddr = (long)((buff[19] * MAX_PACKET_LENGTH + buff[18]) * 2 + 1);
+                                MyCodeInfo.MfrArea.EndAddr = (buff[19] * MAX_PACKET_LENGTH + buff[18]) * 2 + 1;
                                 MyCodeInfo.UpgradeArea.StartAddr = (buff[21] * MAX_PACKET_LENGTH + buff[20]) * 2;
-                                MyCodeInfo.UpgradeArea.EndAddr = (long)((buff[23] * MAX_PACKET_LENGTH + buff[22]) * 2 + 1);
+                                MyCodeInfo.UpgradeArea.EndAddr = (buff[23] * MAX_PACKET_LENGTH + buff[22]) * 2 + 1;
                                 MyCodeInfo.SignatureAddr = (buff[25] * MAX_PACKET_LENGTH + buff[24]) * 2;
                                 // The page size is stored in words; for example 32 gives 64 bytes.
                                 MyCodeInfo.FlashPageSize = buff[26] * 2;
@@ -488,7 +488,7 @@ namespace GenericHid
         public override bool CmdGetDeviceInfo()
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 129;
+            MessageBuffer[0] = (byte)SkHidOverI2cCmdCode.CMD_GET_DEV_INFO;
 
             bool result = Execute(SkCommunicationType.HID_OVER_I2C_FEATURE_CMD);
 
@@ -498,7 +498,7 @@ namespace GenericHid
         public override bool CmdReset(SkResetTo resetTo)
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 128;
+            MessageBuffer[0] = (byte)SkHidOverI2cCmdCode.CMD_RESET;
             MessageBuffer[1] = (byte)resetTo;
 
             bool result = Execute(SkCommunicationType.HID_OVER_I2C_FEATURE_CMD, true);
@@ -518,7 +518,7 @@ namespace GenericHid
         public override bool CmdFwuGetStatus()
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 130;
+            MessageBuffer[0] = (byte)SkHidOverI2cCmdCode.CMD_FLASHOP_GET_STATUS;
 
             bool result = Execute(SkCommunicationType.HID_OVER_I2C_FEATURE_CMD);
 
@@ -528,8 +528,8 @@ namespace GenericHid
                 CurResponse.CpuType = ResponseBuffer[2];
                 // The status reply gives the current flash operation range in words, little-endian
                 // at bytes 3..6; converted to bytes with an inclusive end.
-                CurResponse.CurFlashOpStartAddr = (long)((ResponseBuffer[4] * MAX_PACKET_LENGTH + ResponseBuffer[3]) * 2);
-                CurResponse.CurFlashOpEndAddr = (long)((ResponseBuffer[6] * MAX_PACKET_LENGTH + ResponseBuffer[5]) * 2 + 1);
+                CurResponse.CurFlashOpStartAddr = (ResponseBuffer[4] * MAX_PACKET_LENGTH + ResponseBuffer[3]) * 2;
+                CurResponse.CurFlashOpEndAddr = (ResponseBuffer[6] * MAX_PACKET_LENGTH + ResponseBuffer[5]) * 2 + 1;
             }
 
             return result;
@@ -542,7 +542,7 @@ namespace GenericHid
             FlashOpReadEndAddr = endAddr;
 
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 134;
+            MessageBuffer[0] = (byte)SkHidOverI2cCmdCode.CMD_FLASHOP_READ_PAGE;
             // Addresses are sent as 16-bit little-endian word addresses (byte address / 2), so
             // byte addresses above 0x1FFFF cannot be expressed.
             MessageBuffer[1] = (byte)((startAddr / 2) & 0xff);
@@ -566,7 +566,7 @@ namespace GenericHid
                 // The first three event payload bytes are skipped and only the data after them is
                 // copied; length receives the copied count, which is 0 when the read fails,
                 // buffer is null or the event carries no data.
-                Array.Copy(EventBuffer, 3L, buffer, index, (long)(EventLength - 3));
+                Array.Copy(EventBuffer, 3, buffer, index, EventLength - 3);
                 length = EventLength - 3;
             }
 
@@ -604,7 +604,7 @@ namespace GenericHid
         public override bool CmdFwuErase(long startAddr, long endAddr)
         {
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 132;
+            MessageBuffer[0] = (byte)SkHidOverI2cCmdCode.CMD_FLASHOP_ERASE_PAGE;
             MessageBuffer[1] = (byte)((startAddr / 2) & 0xff);
             MessageBuffer[2] = (byte)(((startAddr / 2) & 0xff00) >> 8);
             MessageBuffer[3] = (byte)((endAddr / 2) & 0xff);
@@ -622,7 +622,7 @@ namespace GenericHid
             FlashOpWriteEndAddr = endAddr;
 
             Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-            MessageBuffer[0] = 133;
+            MessageBuffer[0] = (byte)SkHidOverI2cCmdCode.CMD_FLASHOP_WRITE_PAGE;
             MessageBuffer[1] = (byte)((startAddr / 2) & 0xff);
             MessageBuffer[2] = (byte)(((startAddr / 2) & 0xff00) >> 8);
             MessageBuffer[3] = (byte)((endAddr / 2) & 0xff);
@@ -656,7 +656,7 @@ namespace GenericHid
             }
             else
             {
-                MessageBuffer[0] = 136;
+                MessageBuffer[0] = (byte)SkHidOverI2cCmdCode.CMD_FLASHOP_CALC_APPCODE_CHECKSUM;
                 MessageBuffer[1] = (byte)areaID;
 
                 result = Execute(SkCommunicationType.HID_OVER_I2C_FEATURE_CMD);
@@ -702,7 +702,7 @@ namespace GenericHid
             if (CurFwInfo.Protocol == SkCommunicationProtocol.HID_OVER_I2C_BOOT)
             {
                 Array.Clear(MessageBuffer, 0, MessageBuffer.Length);
-                MessageBuffer[0] = 135;
+                MessageBuffer[0] = (byte)SkHidOverI2cCmdCode.CMD_FLASHOP_SET_SIGNATURE;
                 MessageBuffer[1] = (byte)(isSetChecksum ? 1 : 0);
                 MessageBuffer[2] = (byte)((MyCodeInfo.AppArea.CalculatedChecksum & 0xff));
                 MessageBuffer[3] = (byte)((MyCodeInfo.AppArea.CalculatedChecksum & 0xff00) >> 8);
@@ -736,7 +736,7 @@ namespace GenericHid
                 // WriteDataPacketSize, for example 8 + 64 = 72 bytes for part 0x5290, so
                 // WriteDataPacketSize must stay at or below 120 to fit the 128-byte buffer.
                 byte[] localOutputDataBuffer = new byte[128];
-                localOutputDataBuffer[0] = 170;
+                localOutputDataBuffer[0] = (byte)Sk6100CmdCode.CMD_I2C_BLOCK_WRITE;
                 localOutputDataBuffer[1] = (byte)(8 + WriteDataPacketSize);
                 localOutputDataBuffer[2] = I2cSlaveAddress;
                 localOutputDataBuffer[3] = 4;
@@ -763,7 +763,7 @@ namespace GenericHid
                 localOutputDataBuffer = new byte[3];
                 Adapter.Comport.Read(localOutputDataBuffer, 0, 3);
 
-                if (localOutputDataBuffer[0] != 175)
+                if (localOutputDataBuffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                 {
                     if (localOutputDataBuffer[1] > 3)
                     {
@@ -815,7 +815,7 @@ namespace GenericHid
                 // the I2C slave address, and bytes 12..19 carry the first 8 bytes of
                 // MessageBuffer, so feature commands never carry more than 8 bytes.
                 byte[] localOutputDataBuffer = new byte[20];
-                localOutputDataBuffer[0] = 170; // OP ID.
+                localOutputDataBuffer[0] = (byte)Sk6100CmdCode.CMD_I2C_BLOCK_WRITE; // OP ID.
                 localOutputDataBuffer[1] = 20; // Length msg length
                 localOutputDataBuffer[2] = I2cSlaveAddress;
                 localOutputDataBuffer[3] = 5;
@@ -847,7 +847,7 @@ namespace GenericHid
                 // code that is checked only when the frame carries no payload.
                 Adapter.Comport.Read(localOutputDataBuffer, 0, 3);
                 ResponseLength = 0;
-                if (localOutputDataBuffer[0] != 175)
+                if (localOutputDataBuffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                 {
                     if (localOutputDataBuffer[1] > 3)
                     {
@@ -877,11 +877,11 @@ namespace GenericHid
                 // Every feature command except 128 (reset) and 134 (set read address) is followed
                 // by a second adapter request that fetches the device's reply into ResponseBuffer;
                 // those two commands are sent without fetching a reply here.
-                if (MessageBuffer[0] != 128 &&
-                    MessageBuffer[0] != 134)
+                if (MessageBuffer[0] != (byte)SkHidOverI2cCmdCode.CMD_RESET &&
+                    MessageBuffer[0] != (byte)SkHidOverI2cCmdCode.CMD_FLASHOP_READ_PAGE)
                 {
                     localOutputDataBuffer = new byte[10];
-                    localOutputDataBuffer[0] = 172; // OP ID.
+                    localOutputDataBuffer[0] = (byte)Sk6100CmdCode.CMD_I2C_BLOCK_WRITE_READ; // OP ID.
                     localOutputDataBuffer[1] = 10; // Length msg length
                     localOutputDataBuffer[2] = I2cSlaveAddress;
                     localOutputDataBuffer[3] = 11;
@@ -903,7 +903,7 @@ namespace GenericHid
                     localOutputDataBuffer = new byte[3];
                     Adapter.Comport.Read(localOutputDataBuffer, 0, 3);
                     ResponseLength = 0;
-                    if (localOutputDataBuffer[0] != 175)
+                    if (localOutputDataBuffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                     {
                         if (localOutputDataBuffer[1] > 3)
                         {
@@ -939,7 +939,7 @@ namespace GenericHid
                 // when one was sent, otherwise from the command write. A header of 175 marks an
                 // event frame, so the extra event header is only awaited when an event has not
                 // already arrived.
-                if (localOutputDataBuffer[0] != 175)
+                if (localOutputDataBuffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                 {
                     if (isWaitEvent)
                     {
@@ -954,7 +954,7 @@ namespace GenericHid
                 }
 
                 EventLength = 0;
-                if (localOutputDataBuffer[0] == 175)
+                if (localOutputDataBuffer[0] == (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                 {
                     int length = localOutputDataBuffer[1] - 3;
                     if (length > 0)
@@ -968,7 +968,7 @@ namespace GenericHid
                             if (Adapter.Comport.BytesToRead >= 3)
                             {
                                 Adapter.Comport.Read(localOutputDataBuffer, 0, 3);
-                                if (localOutputDataBuffer[0] == 175)
+                                if (localOutputDataBuffer[0] == (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)
                                 {
                                     length = localOutputDataBuffer[1] - 3;
                                     if (length > 0)

@@ -81,8 +81,8 @@ namespace GenericHid
 				Common.DisplayResultSameLine(":");
 				// Each address window covers at most eight pages (page size shifted left by 3),
 				// and less for the tail.
-				Int64 bytesPerTime = System.Math.Min((Int64)(MyCodeInfo.FlashPageSize << 3), length - page);
-				isOk = CmdFwuSetReadAddress(startAddr + page, startAddr + page + bytesPerTime - (Int64)1);
+				Int64 bytesPerTime = System.Math.Min(MyCodeInfo.FlashPageSize << 3, length - page);
+				isOk = CmdFwuSetReadAddress(startAddr + page, startAddr + page + bytesPerTime - 1);
 				if (isOk == false)
 				{
 					Common.DisplayResultNextLine("Set address Failed.");
