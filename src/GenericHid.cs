@@ -221,7 +221,7 @@ namespace GenericHid
             // next, and File.Delete does nothing when it is absent.
             globals.guiIndicator = false;
             //-- for batch mode with parameters, delete the logfile.
-            File.Delete("Result_Report_File.txt");
+            File.Delete(Common.ReportFileName);
 
             //---------------------- continuous mode, not using bootloader. ---------------------
             if (args.Length < 3)  //-- there are only 2 parameters.

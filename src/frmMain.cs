@@ -581,25 +581,25 @@ namespace GenericHid
                     if (saveFileDialog1.ShowDialog() == DialogResult.OK)
                     {
                         file_name = saveFileDialog1.FileName;
-                        // Only the file's own name, from index name on, is cut below, so a folder
+                        // Only the file's own name, from index nameStart on, is cut below, so a folder
                         // whose name holds a dot or a part suffix is kept whole.
-                        int name = file_name.Length - Path.GetFileName(file_name).Length;
+                        int nameStart = file_name.Length - Path.GetFileName(file_name).Length;
 
                         // The extension is dropped only when the dot is after the name's first
                         // character. A name that starts with a dot is kept whole.
                         int p = file_name.LastIndexOf(".");
-                        if (p > name)
+                        if (p > nameStart)
                             file_name = file_name.Substring(0, p);
 
                         // A file chosen from an earlier save already carries a part suffix, and it
                         // is cut off so the suffix does not repeat. For example,
                         // "C:\b\kb_MfrData.bin" becomes "C:\b\kb", which then writes kb_Code.bin,
                         // kb_MfrData.bin and kb_MatrixData.bin.
-                        p = file_name.IndexOf("_Code", name);
+                        p = file_name.IndexOf("_Code", nameStart);
                         if (p < 0)
-                            p = file_name.IndexOf("_MfrData", name);
+                            p = file_name.IndexOf("_MfrData", nameStart);
                         if (p < 0)
-                            p = file_name.IndexOf("_MatrixData", name);
+                            p = file_name.IndexOf("_MatrixData", nameStart);
 
                         if (p >= 0)
                             file_name = file_name.Substring(0, p);
@@ -972,21 +972,21 @@ namespace GenericHid
                     if (saveFileDialog1.ShowDialog() == DialogResult.OK)
                     {
                         file_name = saveFileDialog1.FileName;
-                        int name = file_name.Length - Path.GetFileName(file_name).Length;
+                        int nameStart = file_name.Length - Path.GetFileName(file_name).Length;
 
                         int p = file_name.LastIndexOf(".");
-                        if (p > name)
+                        if (p > nameStart)
                             file_name = file_name.Substring(0, p);
 
                         // The serial set also has an _Upgrade part, so that suffix is stripped
                         // here as well.
-                        p = file_name.IndexOf("_Code", name);
+                        p = file_name.IndexOf("_Code", nameStart);
                         if (p < 0)
-                            p = file_name.IndexOf("_Upgrade", name);
+                            p = file_name.IndexOf("_Upgrade", nameStart);
                         if (p < 0)
-                            p = file_name.IndexOf("_MfrData", name);
+                            p = file_name.IndexOf("_MfrData", nameStart);
                         if (p < 0)
-                            p = file_name.IndexOf("_MatrixData", name);
+                            p = file_name.IndexOf("_MatrixData", nameStart);
 
                         if (p >= 0) 
                             file_name = file_name.Substring(0, p);
@@ -1185,19 +1185,19 @@ namespace GenericHid
                         if (saveFileDialog1.ShowDialog() == DialogResult.OK)
                         {
                             file_name = saveFileDialog1.FileName;
-                            int name = file_name.Length - Path.GetFileName(file_name).Length;
+                            int nameStart = file_name.Length - Path.GetFileName(file_name).Length;
 
                             // Naming follows UpgradeSave. The PS/2 set has no matrix file, so its
                             // name is always passed as empty.
                             int p = file_name.LastIndexOf(".");
-                            if (p > name)
+                            if (p > nameStart)
                                 file_name = file_name.Substring(0, p);
 
-                            p = file_name.IndexOf("_Code", name);
+                            p = file_name.IndexOf("_Code", nameStart);
                             if (p < 0)
-                                p = file_name.IndexOf("_MfrData", name);
+                                p = file_name.IndexOf("_MfrData", nameStart);
                             if (p < 0)
-                                p = file_name.IndexOf("_MatrixData", name);
+                                p = file_name.IndexOf("_MatrixData", nameStart);
 
                             if (p >= 0)
                                 file_name = file_name.Substring(0, p);
