@@ -566,7 +566,7 @@ namespace GenericHid
                 }
 
 
-                if (buffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)                                  // if status not check sum
+                if (buffer[0] != (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)  // if status not check sum
                 {
                     // When an event is awaited, the event header overwrites buffer, so the 0xAF
                     // check below sees it.
@@ -583,7 +583,7 @@ namespace GenericHid
                 }
 
                 EventLength = 0;
-                if (buffer[0] == (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)                                  // if event success
+                if (buffer[0] == (byte)Sk6100CmdCode.CMD_I2C_INTERRUPT_REPORT)  // if event success
                 {
                     // Event payload after the header goes to EventBuffer. EventBuffer[0] is
                     // therefore the first byte after the header.
